@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class BezierSpline_Vehicle : MonoBehaviour {
 	
-	public BezierSpline spline;
+	public BezierCurve spline;
 	
 	public float duration;
 

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// A particle that ParticleMesh<T> can draw: the centre and half-size of its quad.
+/// </summary>
+public interface IMeshParticle
+{
+	Vector3 position { get; set; }
+	float scale { get; set; }
+}

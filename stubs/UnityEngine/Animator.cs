@@ -1,0 +1,136 @@
+// Stand-in for Unity's Animator and StateMachineBehaviour: parameters, and states holding
+// behaviours as a controller asset would. The scene adds states and may bind a state to a bool or
+// trigger parameter; each frame the animator enters the bound state when its parameter is set,
+// returns to the entry state when that bool is cleared, and calls OnStateUpdate. No clip is played.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
+        internal string stateName;
+        public bool IsName(string name) { return stateName == name; }
+        public int shortNameHash { get { return stateName == null ? 0 : stateName.GetHashCode(); } }
+    }
+
+    public class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+
+    public sealed class Animator : Behaviour
+    {
+        sealed class State
+        {
+            public string name;
+            public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+            public string boundParameter;
+        }
+
+        Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        Dictionary<string, bool> triggers = new Dictionary<string, bool>();
+        Dictionary<string, int> ints = new Dictionary<string, int>();
+        Dictionary<string, float> floats = new Dictionary<string, float>();
+        List<State> states = new List<State>();
+        State current;
+
+        internal override void AfterClone()
+        {
+            bools = new Dictionary<string, bool>(bools); triggers = new Dictionary<string, bool>(triggers);
+            ints = new Dictionary<string, int>(ints); floats = new Dictionary<string, float>(floats);
+            states = new List<State>(states);
+            current = states.FirstOrDefault();
+        }
+
+        // ---- the scene's side (what a controller asset holds)
+        /// <summary>Adds a state; the first one added is the entry state. Each behaviour's Awake runs now.</summary>
+        public void AddState(string stateName, params StateMachineBehaviour[] behaviours)
+        {
+            var s = new State { name = stateName };
+            s.behaviours.AddRange(behaviours);
+            states.Add(s);
+            foreach (var b in behaviours) Engine.Send(b, "Awake");
+            if (current == null) current = s;
+        }
+        /// <summary>Setting this bool or trigger enters the state; clearing the bool returns to the entry state.</summary>
+        public void BindState(string stateName, string parameter) { Find(stateName).boundParameter = parameter; }
+        /// <summary>Declares a bool parameter with its default.</summary>
+        public void AddBool(string parameter, bool value = false) { bools[parameter] = value; }
+        public string currentStateName { get { return current?.name; } }
+        public IEnumerable<KeyValuePair<string, object>> Parameters()
+        {
+            return bools.Select(p => new KeyValuePair<string, object>(p.Key, p.Value))
+                .Concat(triggers.Select(p => new KeyValuePair<string, object>(p.Key, p.Value)))
+                .Concat(ints.Select(p => new KeyValuePair<string, object>(p.Key, p.Value)))
+                .Concat(floats.Select(p => new KeyValuePair<string, object>(p.Key, p.Value))).ToList();
+        }
+
+        State Find(string stateName) { return states.FirstOrDefault(s => s.name == stateName); }
+
+        // ---- what the scripts call
+        public void SetBool(string name, bool value) { bools[name] = value; }
+        public bool GetBool(string name) { return bools.TryGetValue(name, out var v) && v; }
+        public void SetTrigger(string name) { triggers[name] = true; }
+        public void ResetTrigger(string name) { triggers[name] = false; }
+        public void SetInteger(string name, int value) { ints[name] = value; }
+        public int GetInteger(string name) { return ints.TryGetValue(name, out var v) ? v : 0; }
+        public void SetFloat(string name, float value) { floats[name] = value; }
+        public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { stateName = current?.name }; }
+
+        /// <summary>Exits the current state and enters the named one.</summary>
+        public void Play(string stateName)
+        {
+            var next = Find(stateName);
+            if (next == null) { Debug.LogWarning("Animator.Play: state could not be found: " + stateName); return; }
+            Enter(next);
+        }
+
+        void Enter(State next)
+        {
+            var from = current;
+            if (from != null)
+                foreach (var b in from.behaviours.ToArray()) Call(() => b.OnStateExit(this, Info(from), 0));
+            current = next;
+            foreach (var b in next.behaviours.ToArray()) Call(() => b.OnStateEnter(this, Info(next), 0));
+        }
+
+        static AnimatorStateInfo Info(State s) { return new AnimatorStateInfo { stateName = s.name }; }
+
+        static void Call(System.Action a)
+        {
+            try { a(); }
+            catch (System.Exception e) { Debug.LogException(e); }
+        }
+
+        /// <summary>The animator's update, once a frame after the coroutines.</summary>
+        internal void Tick()
+        {
+            if (current == null) return;
+            foreach (var s in states)
+            {
+                if (s.boundParameter == null || s == current) continue;
+                if (triggers.TryGetValue(s.boundParameter, out var t) && t)
+                {
+                    triggers[s.boundParameter] = false;
+                    Enter(s);
+                    break;
+                }
+                if (GetBool(s.boundParameter))
+                {
+                    Enter(s);
+                    break;
+                }
+            }
+            if (current != states[0] && current.boundParameter != null && bools.ContainsKey(current.boundParameter) && !GetBool(current.boundParameter)
+                && !triggers.ContainsKey(current.boundParameter))
+                Enter(states[0]);
+            if (!isActiveAndEnabled) return;
+            var now = current;
+            foreach (var b in now.behaviours.ToArray()) Call(() => b.OnStateUpdate(this, Info(now), 0));
+        }
+    }
+}
