@@ -72,7 +72,8 @@ namespace UnityEngine
 
         // ---- what the scripts call
         public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { return bools.TryGetValue(name, out var v) && v; }
+        /// <summary>A trigger reads as a bool that is set until it is consumed or reset.</summary>
+        public bool GetBool(string name) { return bools.TryGetValue(name, out var v) ? v : triggers.TryGetValue(name, out v) && v; }
         public void SetTrigger(string name) { triggers[name] = true; }
         public void ResetTrigger(string name) { triggers[name] = false; }
         public void SetInteger(string name, int value) { ints[name] = value; }
@@ -119,14 +120,13 @@ namespace UnityEngine
                     Enter(s);
                     break;
                 }
-                if (GetBool(s.boundParameter))
+                if (bools.TryGetValue(s.boundParameter, out var b) && b)
                 {
                     Enter(s);
                     break;
                 }
             }
-            if (current != states[0] && current.boundParameter != null && bools.ContainsKey(current.boundParameter) && !GetBool(current.boundParameter)
-                && !triggers.ContainsKey(current.boundParameter))
+            if (current != states[0] && current.boundParameter != null && bools.TryGetValue(current.boundParameter, out var held) && !held)
                 Enter(states[0]);
             if (!isActiveAndEnabled) return;
             var now = current;

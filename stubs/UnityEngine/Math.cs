@@ -185,7 +185,7 @@ namespace UnityEngine
             }
             set { this = Euler(value); }
         }
-        static float Wrap(float a) { a %= 360; if (a < 0) a += 360; return a >= 359.9999f ? 0 : a; }
+        static float Wrap(float a) { a %= 360; if (a < 0) a += 360; return a >= 359.9999f || a < 0.0001f ? 0 : a; }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
@@ -310,9 +310,9 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            var s = "";
-            for (int i = 0; i < 4; i++) s += string.Format("{0:F3}\t{1:F3}\t{2:F3}\t{3:F3}\n", this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
-            return s;
+            var rows = new string[4];
+            for (int i = 0; i < 4; i++) rows[i] = string.Format("{0:F3} {1:F3} {2:F3} {3:F3}", this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
+            return "[" + string.Join("; ", rows) + "]";
         }
     }
 
