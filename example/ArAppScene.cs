@@ -55,8 +55,8 @@ public static partial class Scenes
             { "Explore2", Card(LoreCardContent.LoreType.exploration, false, false, false) },
             { "None", Card(LoreCardContent.LoreType.none, false, false, false) },
         };
-        var spots = new Vector3[] { new Vector3(0, 0.03f, 0), new Vector3(-0.25f, 0.03f, 0.2f), new Vector3(0.25f, 0.03f, 0.2f),
-            new Vector3(-0.25f, 0.03f, -0.2f), new Vector3(0.25f, 0.03f, -0.2f), new Vector3(0, 0.03f, 0.3f), new Vector3(0, 0.03f, -0.3f) };
+        var spots = new Vector3[] { new Vector3(0, 0.03f, 0), new Vector3(-0.09f, 0.03f, 0.1f), new Vector3(0.09f, 0.03f, 0.1f),
+            new Vector3(-0.09f, 0.03f, -0.1f), new Vector3(0.09f, 0.03f, -0.1f), new Vector3(0, 0.03f, 0.15f), new Vector3(0, 0.03f, -0.15f) };
         var hotspots = new List<Hotspot>();
         int i = 0;
         foreach (var card in cards)
@@ -75,6 +75,7 @@ public static partial class Scenes
             var marker = Add<MapMarker>(label, map.transform);
             Set(marker, "LabelPivot", Obj(label + "_Pivot", marker.transform).transform);
         }
+
         var stage = Add<DeployStageOnce>("MapStage");
         stage.AnchorStage = Obj("AnchorStage", stage.transform);
 
@@ -103,9 +104,9 @@ public static partial class Scenes
         arController.minScale = 0.5f;
         arController.initialScale = 1f;
         arController.maxScale = 3f;
-        Set(scaleController, "scaleObject", map);
-        scaleController.minScale = 0.5f;
-        scaleController.maxScale = 3f;
+        // ARController scales the map itself; ScaleController scales the placement stage, so a
+        // pinch is applied once to each.
+        Set(scaleController, "scaleObject", stage.gameObject);
         Set(placement, "arRoot", arRoot);
         Set(placement, "mapAnimator", mapAnimator);
 
@@ -155,6 +156,12 @@ public static partial class Scenes
 
         // The overlay's panels
         var placementPanel = Anim("PlacementPanel", ui);
+        placementPanel.AddState("NoCaption");
+        foreach (var caption in new[] { "Caption_Place", "Caption_Resize", "Caption_None" })
+        {
+            placementPanel.AddState(caption);
+            placementPanel.BindState(caption, caption);
+        }
         var closePanel = Anim("ClosePanel", ui);
         var lorePoints = Anim("LorePointsPanel", ui);
         var volumePanel = Anim("VolumePanel", ui);

@@ -156,7 +156,9 @@ public sealed class Host
             return;
         }
         var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
-        target.OnPointerClick(data);
+        // As the event system does, an exception from a handler is logged and the run goes on.
+        try { target.OnPointerClick(data); }
+        catch (Exception e) { Debug.LogException(e); }
     }
 
     void Mic(string file)

@@ -147,7 +147,7 @@ public class CaptureController : MonoBehaviour
 
         preview.texture = videoPlayer.targetTexture;
 
-        NativeGallery.SaveVideoToGallery(File.ReadAllBytes(path), "GOW", videoFileName(Screen.width, Screen.height), null);
+        NativeGallery.SaveVideoToGallery(File.ReadAllBytes(currentFile), "GOW", videoFileName(Screen.width, Screen.height), null);
     }
 
     public void Share()

@@ -26,6 +26,7 @@ public class LaunchTests : SceneTest
         Assert.Equal(Menu.placement, State);
         Assert.True(Shown("PlacementPanel"));
         Assert.False(Shown("IntroRecord"));
+        Assert.False(Obj("CloseWarning").activeSelf);
         Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
     }
 

@@ -32,7 +32,7 @@ namespace UnityEngine
         public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0, 0); }
         public override bool Equals(object o) { return o is Vector2 v && x == v.x && y == v.y; }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
-        public override string ToString() { return string.Format("({0:F2}, {1:F2})", x, y); }
+        public override string ToString() { return string.Format("({0:F2}, {1:F2})", Vector3.Tidy(x), Vector3.Tidy(y)); }
     }
 
     public struct Vector3
@@ -74,7 +74,8 @@ namespace UnityEngine
         public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0); }
         public override bool Equals(object o) { return o is Vector3 v && x == v.x && y == v.y && z == v.z; }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-        public override string ToString() { return string.Format("({0:F2}, {1:F2}, {2:F2})", x, y, z); }
+        public override string ToString() { return string.Format("({0:F2}, {1:F2}, {2:F2})", Tidy(x), Tidy(y), Tidy(z)); }
+        internal static float Tidy(float v) { return Math.Abs(v) < 0.005f ? 0f : v; }
     }
 
     public struct Vector4

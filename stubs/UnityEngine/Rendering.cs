@@ -324,19 +324,27 @@ namespace UnityEngine
             return png.ToArray();
         }
         static void WriteBE(byte[] b, int at, uint v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
+        static uint[] crcTable;
         static void Chunk(Stream s, string type, byte[] body)
         {
+            if (crcTable == null)
+            {
+                crcTable = new uint[256];
+                for (uint n = 0; n < 256; n++)
+                {
+                    uint c = n;
+                    for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xedb88320 ^ (c >> 1) : c >> 1;
+                    crcTable[n] = c;
+                }
+            }
             var head = new byte[8];
             WriteBE(head, 0, (uint)body.Length);
             for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
             s.Write(head, 0, 8);
             s.Write(body, 0, body.Length);
             uint crc = 0xffffffff;
-            foreach (var b in head.Skip(4).Concat(body))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1;
-            }
+            for (int i = 4; i < 8; i++) crc = crcTable[(crc ^ head[i]) & 0xff] ^ (crc >> 8);
+            foreach (var b in body) crc = crcTable[(crc ^ b) & 0xff] ^ (crc >> 8);
             var tail = new byte[4];
             WriteBE(tail, 0, crc ^ 0xffffffff);
             s.Write(tail, 0, 4);

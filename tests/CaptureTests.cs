@@ -1,0 +1,80 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+using Menu = OverlayUI_Controller.MenuStates;
+
+public class CaptureTests : ArTest
+{
+    static int BigEndian(byte[] b, int at) { return b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]; }
+
+    [Fact]
+    public void PhotoIsSavedPreviewedAndShared()
+    {
+        PlaceAndLock();
+        Run("click PhotoButton");
+        Assert.Equal(0f, Get<CanvasGroup>("Overlay").alpha);
+        Run("frames 1");
+        Assert.Equal(1f, Get<CanvasGroup>("Overlay").alpha);
+        Assert.Equal(Menu.sharing, Menu);
+        var photo = Assert.IsType<Texture2D>(Get<RawImage>("Preview").texture);
+        Assert.Equal(1080, photo.width);
+
+        var saved = Directory.GetFiles(DataPath, "*.png").Single();
+        var png = File.ReadAllBytes(saved);
+        Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
+        Assert.Equal(1080, BigEndian(png, 16));
+        Assert.Equal(1920, BigEndian(png, 20));
+        var pixels = new MemoryStream();
+        using (var z = new ZLibStream(new MemoryStream(png, 41, BigEndian(png, 33)), CompressionMode.Decompress)) z.CopyTo(pixels);
+        Assert.Equal(1920 * (1 + 1080 * 4), pixels.Length);
+        Assert.Equal(((Color32)Camera.main.backgroundColor).b, pixels.ToArray()[3]);
+        Assert.Single(Directory.GetFiles(Path.Combine(DataPath, "Gallery", "GOW"), "screen_1080x1920_*.png"));
+
+        Run("click StateButton");
+        Assert.Contains("NativeShare: screenshot " + saved, log.ToString());
+        Assert.Equal(Menu.none, Menu);
+    }
+
+    [Fact]
+    public void CancellingAShareAsksFirst()
+    {
+        PlaceAndLock();
+        Run("click PhotoButton", "frames 1", "click CloseButton");
+        Assert.Equal(Menu.sharingCancel, Menu);
+        Assert.True(Shown("CancelDialog"));
+        Run("click DeclineCancelButton");
+        Assert.Equal(Menu.sharing, Menu);
+        Run("click CloseButton", "click ConfirmCancelButton");
+        Assert.Equal(Menu.none, Menu);
+    }
+
+    [Fact]
+    public void VideoIsRecordedPlayedSavedAndShared()
+    {
+        PlaceAndLock();
+        Run("click VideoButton");
+        Assert.True(Get<CaptureController>("Capture").isRecording);
+        Assert.False(Get<Button>("PhotoButton").interactable);
+        Run("frames 30", "click VideoButton");
+        Assert.False(Get<CaptureController>("Capture").isRecording);
+        Assert.True(Get<Button>("PhotoButton").interactable);
+        Assert.Equal(Menu.sharing, Menu);
+
+        var player = Get<VideoPlayer>("PreviewVideo");
+        Assert.StartsWith("file://" + DataPath, player.url);
+        Assert.True(player.isPlaying);
+        Assert.Same(player.targetTexture, Get<RawImage>("Preview").texture);
+        var file = player.url.Substring("file://".Length);
+        Assert.StartsWith("frames=30", File.ReadAllText(file));
+        var gallery = Directory.GetFiles(Path.Combine(DataPath, "Gallery", "GOW"), "screen_1080x1920_*.mp4").Single();
+        Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(gallery));
+
+        Run("click StateButton");
+        Assert.Contains("NativeShare: video " + file, log.ToString());
+        Assert.False(player.isPlaying);
+    }
+}
