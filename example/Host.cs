@@ -219,7 +219,7 @@ public sealed class Host
     {
         if (v is UnityEngine.Object o) return o == null ? "null" : o.name + " (" + o.GetType().Name + ")";
         if (v == null) return "null";
-        if (v is string s) return "\"" + s + "\"";
+        if (v is string s) return "\"" + s.Replace("\n", "\\n") + "\"";
         if (v is float f) return f.ToString("0.###", CultureInfo.InvariantCulture);
         if (v is double d) return d.ToString("0.###", CultureInfo.InvariantCulture);
         if (v is Delegate) return "delegate";

@@ -102,16 +102,19 @@ public class DebugTracker {
   [Conditional("DEBUG_TRACKER_ENABLE")]
   public static void SetValueColorToDefault(string username, string valuename, bool enableFlash = true) {
     if(theOne == null) new DebugTracker();
+    SetValueColorDirect(username, valuename, theOne.valueNormalColor, enableFlash ? theOne.valueFlashColor : theOne.valueNormalColor);
   }
 
   [Conditional("DEBUG_TRACKER_ENABLE")]
   public static void SetValueColor(string username, string valuename, Color32 color, byte alpha, bool enableFlash = true) {
     if(theOne == null) new DebugTracker();
+    SetValueColorDirect(username, valuename, new Color32(color.r, color.g, color.b, alpha), enableFlash);
   }
 
   [Conditional("DEBUG_TRACKER_ENABLE")]
   public static void SetValueColor(string username, string valuename, Color32 color, bool enableFlash = true) {
     if(theOne == null) new DebugTracker();
+    SetValueColorDirect(username, valuename, color, enableFlash);
   }
 
   [Conditional("DEBUG_TRACKER_ENABLE")]

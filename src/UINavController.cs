@@ -355,6 +355,8 @@ public class UINavController : MonoBehaviour
         foreach (UINav a in uiTargetState) {
             targetStatePath += "/" + a.gameObject.name; 
         }
+        DebugTracker.SetValueText(gameObject.name, "currentState", statePath);
+        DebugTracker.SetValueText(gameObject.name, "targetState", targetStatePath);
     }
 
     public void DumpState()

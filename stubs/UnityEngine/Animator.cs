@@ -28,6 +28,7 @@ namespace UnityEngine
             public string name;
             public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
             public string boundParameter;
+            public float exitAfter = -1;
         }
 
         Dictionary<string, bool> bools = new Dictionary<string, bool>();
@@ -36,6 +37,7 @@ namespace UnityEngine
         Dictionary<string, float> floats = new Dictionary<string, float>();
         List<State> states = new List<State>();
         State current;
+        float enteredAt;
 
         internal override void AfterClone()
         {
@@ -57,6 +59,8 @@ namespace UnityEngine
         }
         /// <summary>Setting this bool or trigger enters the state; clearing the bool returns to the entry state.</summary>
         public void BindState(string stateName, string parameter) { Find(stateName).boundParameter = parameter; }
+        /// <summary>Leaves the state for the entry state once it has run this long (a transition with exit time).</summary>
+        public void ExitAfter(string stateName, float seconds) { Find(stateName).exitAfter = seconds; }
         /// <summary>Declares a bool parameter with its default.</summary>
         public void AddBool(string parameter, bool value = false) { bools[parameter] = value; }
         public string currentStateName { get { return current?.name; } }
@@ -96,6 +100,7 @@ namespace UnityEngine
             if (from != null)
                 foreach (var b in from.behaviours.ToArray()) Call(() => b.OnStateExit(this, Info(from), 0));
             current = next;
+            enteredAt = Time.time;
             foreach (var b in next.behaviours.ToArray()) Call(() => b.OnStateEnter(this, Info(next), 0));
         }
 
@@ -127,6 +132,8 @@ namespace UnityEngine
                 }
             }
             if (current != states[0] && current.boundParameter != null && bools.TryGetValue(current.boundParameter, out var held) && !held)
+                Enter(states[0]);
+            else if (current.exitAfter >= 0 && Time.time - enteredAt >= current.exitAfter)
                 Enter(states[0]);
             if (!isActiveAndEnabled) return;
             var now = current;

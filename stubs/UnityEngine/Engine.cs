@@ -281,8 +281,14 @@ namespace UnityEngine
             if (depth > 7 || IsStandIn(obj.GetType())) return;
             foreach (var f in InstanceFields(obj.GetType(), typeof(Object)))
             {
-                if (!IsSerialized(f) || f.GetValue(obj) != null) continue;
+                if (!IsSerialized(f)) continue;
                 var t = f.FieldType;
+                var current = f.GetValue(obj);
+                if (current != null)
+                {
+                    if (IsOwnSerializableClass(current.GetType())) FillSerialized(current, depth + 1);
+                    continue;
+                }
                 object v = null;
                 if (t == typeof(string)) v = "";
                 else if (t.IsArray && t.GetArrayRank() == 1) v = Array.CreateInstance(t.GetElementType(), 0);
