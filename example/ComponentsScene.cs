@@ -18,8 +18,8 @@ public static partial class Scenes
         canvas.worldCamera = cam;
 
         BuildNavigation(canvas.transform);
-        BuildDebugTracker(canvas.transform);
-        BuildTriggersAndParticles(canvas.transform);
+        var debugDisplay = BuildDebugTracker(canvas.transform);
+        BuildTriggersAndParticles(canvas.transform, debugDisplay);
         BuildInputHelpers(canvas.transform, cam);
         BuildTransformHelpers(cam);
         BuildMaterialEffects(canvas.transform, cam);
@@ -75,14 +75,14 @@ public static partial class Scenes
         ui.AddComponent<UINavHistory>();
 
         var home = Add<UINav>("Home", ui.transform);
-        home.nextState = "/Menu";
+        home.nextState = "Menu";
         home.recordHistory = true;
         NavButton("NextButton", home.transform, UINavButton.MODE.Next);
         NavButton("SettingsButton", home.transform, UINavButton.MODE.CustomState, "/Settings");
 
         var menu = Add<UINav>("Menu", ui.transform);
-        menu.nextState = "/Settings";
-        menu.prevState = "/Home";
+        menu.nextState = "Settings";
+        menu.prevState = "Home";
         menu.recordHistory = true;
         menu.additionalLayers.Add("StatusBar");
         AnimatedScreen(menu.gameObject);
@@ -94,9 +94,9 @@ public static partial class Scenes
         Add<UINavActivatedBase>("MenuContent", menu.transform);
 
         var settings = Add<UINav>("Settings", ui.transform);
-        settings.prevState = "/Menu";
+        settings.prevState = "Menu";
         settings.idleTimeOut = 5;
-        settings.idleTimeOutState = "/Home";
+        settings.idleTimeOutState = "Home";
         settings.recordHistory = true;
         PressAnimation(Add<Button>("SettingsDoneButton", settings.transform).gameObject,
             Behaviour<UINavAnimatorAction>(With("action", UINavAnimatorAction.Action.Prev)));
@@ -116,7 +116,7 @@ public static partial class Scenes
 
     // ---------------------------------------------------------------- 14: DebugTracker
 
-    static void BuildDebugTracker(Transform canvas)
+    static GameObject BuildDebugTracker(Transform canvas)
     {
         var display = Add<DebugTrackerDisplay>("DebugDisplay", canvas);
         var panel = Obj("DebugPanel", display.transform);
@@ -126,11 +126,12 @@ public static partial class Scenes
         display.text_events = Add<Text>("EventsText", panel.transform);
         Add<Button>("DebugButton", display.transform).onClick.AddListener(display.OnClick_DisplayButton);
         Add<DebugTrackerDisplaySettings>("DebugTracker").DebugDisplayRoot = panel;
+        return display.gameObject;
     }
 
     // ---------------------------------------------------------------- 15, 16, 17
 
-    static void BuildTriggersAndParticles(Transform canvas)
+    static void BuildTriggersAndParticles(Transform canvas, GameObject debugDisplay)
     {
         var target = Obj("VRTarget");
         target.transform.position = new Vector3(0, 0, 3);
@@ -140,8 +141,8 @@ public static partial class Scenes
         looking.delay = 2;
         looking.objectsToActivateWhileLooking = new[] { Obj("LookHighlight", target.transform, false) };
         looking.objectsToActivateOnTrigger = new[] { Obj("TriggerReward", target.transform, false) };
-        looking.objectsToMessageOnTrigger = new[] { FindInactive("NextButton") };
-        looking.messageName = "DoClick";
+        looking.objectsToMessageOnTrigger = new[] { debugDisplay };
+        looking.messageName = "OnClick_DisplayButton";
 
         var bubbles = Obj("Bubbles", canvas);
         bubbles.AddComponent<CanvasRenderer>();
@@ -173,12 +174,6 @@ public static partial class Scenes
         for (int i = 0; i < samples.Length; i++) samples[i] = 0.5f * Mathf.Sin(2 * Mathf.PI * 440 * i / 48000f);
         tone.SetData(samples, 0);
         display.displayClip = tone;
-    }
-
-    static GameObject FindInactive(string name)
-    {
-        foreach (var g in Engine.AllGameObjects()) if (g.name == name) return g;
-        return null;
     }
 
     // ---------------------------------------------------------------- 18: input helpers

@@ -217,6 +217,13 @@ public sealed class Host
 
     static string Format(object v)
     {
+        if (v is Texture2D t && t != null)
+        {
+            var raw = t.GetRawTextureData();
+            return string.Format(CultureInfo.InvariantCulture, "{0} (Texture2D {1}x{2}, bytes mean {3:0.#} max {4})", t.name, t.width, t.height,
+                raw.Length == 0 ? 0 : raw.Average(b => (double)b), raw.Length == 0 ? 0 : raw.Max());
+        }
+        if (v is Material m && m != null && m.mainTexture != null) return m.name + " (Material, mainTexture " + Format(m.mainTexture) + ")";
         if (v is UnityEngine.Object o) return o == null ? "null" : o.name + " (" + o.GetType().Name + ")";
         if (v == null) return "null";
         if (v is string s) return "\"" + s.Replace("\n", "\\n") + "\"";

@@ -146,9 +146,11 @@ public class UINav : MonoBehaviour {
     }
 
     /// <summary>
-    /// Copies to an array first because entries are removed while iterating.
+    /// Copies to an array first because entries are removed while iterating. The list is gone
+    /// once a UINavController has scanned it.
     /// </summary>
     void CleanUpRefs () {    
+        if (uiNavs == null) return;
         foreach (var wr in uiNavs.ToArray ()) {
             if (wr == null) {
                 uiNavs.Remove (wr);

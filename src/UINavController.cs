@@ -317,10 +317,10 @@ public class UINavController : MonoBehaviour
 
     private void StartTransitionPush(UINav n)
     {
-        StartTransitionTimer();
         // The entering UINav is added at once so it is the top entry, which is the entry
-        // DelayedProcessTransitionDoneFor accepts completion for.
+        // DelayedProcessTransitionDoneFor accepts completion for, and whose timeout applies.
         uiState.Add(n);
+        StartTransitionTimer();
         try {
             n.TransitionDisplay(true);
         } catch (Exception e) {

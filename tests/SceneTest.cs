@@ -14,6 +14,9 @@ public abstract class SceneTest : IDisposable
     protected SceneTest(int scene = 0, Action beforeLoad = null)
     {
         Engine.Reset();
+        // Statics the scripts keep for the app's whole run: a new run starts without them.
+        typeof(DebugTrackerDisplaySettings).GetField("start_index", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+        typeof(DebugTracker).GetProperty("theOne").SetValue(null, null);
         Debug.output = log;
         Application.persistentDataPath = dataPath;
         beforeLoad?.Invoke();
