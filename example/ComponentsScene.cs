@@ -275,7 +275,7 @@ public static partial class Scenes
         effect.rawImages = new[] { feedbackImage };
         effect.dispShiftAnim = new Vector2(0.1f, 0);
 
-        Obj("GlowCamera").AddComponent<Camera>().gameObject.AddComponent<GlowBufferRender>();
+        Obj("GlowEffectCamera").AddComponent<Camera>().gameObject.AddComponent<GlowBufferRender>();
 
         var anchor = Obj("ParticleAnchor");
         anchor.transform.position = new Vector3(1, 2, 3);

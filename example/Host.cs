@@ -185,7 +185,7 @@ public sealed class Host
         output.WriteLine("  position=" + t.position + " rotation=" + t.eulerAngles + " scale=" + t.lossyScale);
         foreach (var c in go.GetComponents<Component>())
         {
-            if (c is Transform) continue;
+            if (c.GetType() == typeof(Transform)) continue;
             output.WriteLine("  " + c.GetType().Name + (c is Behaviour b && !b.enabled ? " (disabled)" : ""));
             foreach (var member in Members(c))
                 output.WriteLine("    " + member);

@@ -444,6 +444,7 @@ namespace UnityEngine
         public int value;
         public static implicit operator int(LayerMask m) { return m.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
+        public override string ToString() { return value.ToString(); }
     }
 
     public struct Pose
