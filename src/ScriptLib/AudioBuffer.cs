@@ -244,9 +244,8 @@ namespace ScriptLib
 
 			if (bits == 8)
 			{
-				// This loop runs over sample_count, which is frames, not frames * channels. For
-				// stereo, only the first half of the interleaved data is decoded.
-				for (int c = 0; c < this.sample_count; c++)
+				// The data holds sample_count frames of channel_count interleaved values.
+				for (int c = 0; c < this.sample_count * this.channel_count; c++)
 				{
 					// 8-bit PCM is unsigned, so 0 maps to -1 and 255 maps to +1.
 					samples[c] = ((float)buffer[index++] * (2.0f / (float)0xff) - 1.0f);
@@ -254,7 +253,7 @@ namespace ScriptLib
 			}
 			else if (bits == 16)
 			{
-				for (int c = 0; c < this.sample_count; c++)
+				for (int c = 0; c < this.sample_count * this.channel_count; c++)
 				{
 					int temp = ReadLSB16(buffer, index);
 					// Sign-extends the unsigned 16-bit read. For example, 0xFFFF becomes -1.
@@ -387,11 +386,9 @@ namespace ScriptLib
 				sample_end = this.sample_count;
 			}
 
-			// This caps the end at the remaining values count, not at sample_start plus that
-			// count, so the cap only matches when sample_start is 0.
 			if (sample_end - sample_start > values.Length - values_start)
 			{
-				sample_end = values.Length - values_start;
+				sample_end = sample_start + values.Length - values_start;
 			}
 
 			if (this.channel_count == 1)
@@ -666,9 +663,7 @@ namespace ScriptLib
 			count *= this.channel_count;
 			position *= this.channel_count;
 
-			// sample_count is still frames while count is now raw values, so the new length and
-			// the final count update mix units unless the buffer is mono.
-			float[] newbuf = new float[ this.sample_count - count ];
+			float[] newbuf = new float[ this.samples.Length - count ];
 
 			for (int i = 0; i < position; i++)
 			{
@@ -676,7 +671,7 @@ namespace ScriptLib
 			}
 			int ind = position + count;
 			int dst = position;
-			while (ind < this.sample_count)
+			while (ind < this.samples.Length)
 			{
 				newbuf[dst] = this.samples[ind];
 				ind++;
@@ -684,7 +679,7 @@ namespace ScriptLib
 			}
 			
 			this.samples = newbuf;
-			this.sample_count -= count;
+			this.sample_count -= count / this.channel_count;
 		}
 
 		public AudioBuffer CreateBufferFromTimeSegment( double start, double length )
@@ -736,9 +731,7 @@ namespace ScriptLib
 			position    *= this.channel_count;
 			source_position *= this.channel_count;
 
-			// Same mixed units as DeleteSamples: the new length adds raw values to a frame count.
-			// The lengths are consistent only for mono.
-			float[] newbuf = new float[ this.sample_count + count ];
+			float[] newbuf = new float[ this.sample_count * this.channel_count + count ];
 
 			for (int i = 0; i < position; i++)
 			{
@@ -761,7 +754,7 @@ namespace ScriptLib
 			}
 			
 			this.samples = newbuf;
-			this.sample_count += count;
+			this.sample_count += count / this.channel_count;
 		}
 		/// <summary>
 		/// Adds source * sourceAmp in place. It is clipped first to this buffer's range and then to
@@ -836,7 +829,7 @@ namespace ScriptLib
 			count            *= this.channel_count;
 			position         *= this.channel_count;
 
-			float[] newbuf = new float[ this.sample_count + count ];
+			float[] newbuf = new float[ this.sample_count * this.channel_count + count ];
 
 			for (int i = 0; i < position; i++)
 			{
@@ -859,13 +852,12 @@ namespace ScriptLib
 			}
 			
 			this.samples = newbuf;
-			this.sample_count += count;
+			this.sample_count += count / this.channel_count;
 		}
 
 		/// <summary>
-		/// Scales the buffer by the reciprocal of the largest signed value, not the largest
-		/// absolute value. A buffer with only negative peaks therefore gets a negative or huge
-		/// gain. The gain is capped at maxGain after extraGain is applied.
+		/// Scales the buffer by the reciprocal of the largest magnitude. The gain is capped at
+		/// maxGain after extraGain is applied.
 		/// </summary>
 		public void Normalize( float maxGain = float.MaxValue, float extraGain = 1.0f )
 		{
@@ -873,12 +865,12 @@ namespace ScriptLib
 			{
 				return;
 			}
-			float max = this.samples[0];
+			float max = Mathf.Abs( this.samples[0] );
 			int i = 1;
 			int count = this.sample_count * this.channel_count - 1;
 			while (count-- != 0)
 			{
-				max = Mathf.Max( max, this.samples[i] );
+				max = Mathf.Max( max, Mathf.Abs( this.samples[i] ) );
 				i++;
 			}
 			if (max == 0)
@@ -932,7 +924,7 @@ namespace ScriptLib
 			{
 				int d = 0;
 				int s = 0;
-				while (d < out_count)
+				while (d < out_count * this.channel_count)
 				{
 					for (int c = 0; c < this.channel_count; c++)
 					{
