@@ -78,7 +78,7 @@ public sealed class Host
 
     static UnityEngine.Touch Finger(int id, float x, float y, TouchPhase phase, Vector2 delta = default(Vector2))
     {
-        return new UnityEngine.Touch { fingerId = id, position = new Vector2(x, y), phase = phase, deltaPosition = delta, tapCount = 1 };
+        return new UnityEngine.Touch { fingerId = id, position = new Vector2(x, y), phase = phase, deltaPosition = delta };
     }
 
     /// <summary>One frame with the finger down, the next with it lifted.</summary>

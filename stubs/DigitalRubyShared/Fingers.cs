@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace DigitalRubyShared
 {
-    public enum GestureRecognizerState { Possible, Began, Executing, Ended, EndPending, Failed }
+    public enum GestureRecognizerState { Possible, Began, Executing, Ended }
 
     public delegate void GestureRecognizerStateUpdatedDelegate(GestureRecognizer gesture);
 
@@ -76,7 +76,6 @@ namespace DigitalRubyShared
             gestures.Add(gesture);
             return true;
         }
-        public void RemoveGesture(GestureRecognizer gesture) { gestures.Remove(gesture); }
 
         void Update()
         {

@@ -9,20 +9,17 @@ using UnityEngine;
 
 namespace GoogleARCore
 {
-    public enum SessionStatus { None = 0, Initializing = 1, Tracking = 100, LostTracking = 101, NotTracking = 102, FatalError = 200 }
-    public enum TrackingState { Tracking = 0, Paused = 1, Stopped = 2 }
-    public enum TrackableQueryFilter { All = 0, New = 1, Updated = 2 }
+    public enum SessionStatus { Tracking = 100, LostTracking = 101 }
+    public enum TrackableQueryFilter { All = 0, New = 1 }
 
     [Flags]
     public enum TrackableHitFlags
     {
-        None = 0, PlaneWithinPolygon = 1, PlaneWithinBounds = 2, PlaneWithinInfinity = 4,
-        FeaturePoint = 8, FeaturePointWithSurfaceNormal = 16, Default = PlaneWithinPolygon | FeaturePointWithSurfaceNormal
+        PlaneWithinPolygon = 1, FeaturePointWithSurfaceNormal = 16
     }
 
     public abstract class Trackable
     {
-        public TrackingState TrackingState { get; internal set; } = TrackingState.Tracking;
         /// <summary>A GameObject with an Anchor component at the pose.</summary>
         public Anchor CreateAnchor(Pose pose)
         {
@@ -30,7 +27,6 @@ namespace GoogleARCore
             go.transform.position = pose.position;
             go.transform.rotation = pose.rotation;
             var anchor = go.AddComponent<Anchor>();
-            anchor.trackable = this;
             return anchor;
         }
     }
@@ -43,17 +39,12 @@ namespace GoogleARCore
         public float ExtentZ { get; internal set; }
     }
 
-    public sealed class Anchor : MonoBehaviour
-    {
-        internal Trackable trackable;
-        public TrackingState TrackingState { get { return trackable?.TrackingState ?? TrackingState.Stopped; } }
-    }
+    public sealed class Anchor : MonoBehaviour { }
 
     public struct TrackableHit
     {
         public Pose Pose { get; internal set; }
         public float Distance { get; internal set; }
-        public TrackableHitFlags Flags { get; internal set; }
         public Trackable Trackable { get; internal set; }
     }
 
@@ -114,8 +105,7 @@ namespace GoogleARCore
                 best = t;
                 hitResult = new TrackableHit
                 {
-                    Pose = new Pose(point, p.CenterPose.rotation), Distance = t, Trackable = p,
-                    Flags = TrackableHitFlags.PlaneWithinPolygon
+                    Pose = new Pose(point, p.CenterPose.rotation), Distance = t, Trackable = p
                 };
             }
             return !float.IsPositiveInfinity(best);
@@ -124,17 +114,8 @@ namespace GoogleARCore
 
     public sealed class ARCoreSession : MonoBehaviour { }
 
-    /// <summary>Answers from UnityEngine.Input, as on the device.</summary>
-    public static class InstantPreviewInput
-    {
-        public static int touchCount { get { return UnityEngine.Input.touchCount; } }
-        public static Touch[] touches { get { return UnityEngine.Input.touches; } }
-        public static Touch GetTouch(int index) { return UnityEngine.Input.GetTouch(index); }
-        public static Vector3 mousePosition { get { return UnityEngine.Input.mousePosition; } }
-        public static bool GetMouseButton(int button) { return UnityEngine.Input.GetMouseButton(button); }
-        public static bool GetMouseButtonDown(int button) { return UnityEngine.Input.GetMouseButtonDown(button); }
-        public static bool GetMouseButtonUp(int button) { return UnityEngine.Input.GetMouseButtonUp(button); }
-    }
+    /// <summary>Answers from UnityEngine.Input, as on the device (the scripts name it but call none of it).</summary>
+    public static class InstantPreviewInput { }
 
     /// <summary>Grants a requested permission unless the host says the user denies it.</summary>
     public static class AndroidPermissionsManager

@@ -6,27 +6,25 @@ using UnityEngine;
 
 public static class NativeGallery
 {
-    public enum Permission { Denied = 0, Granted = 1, ShouldAsk = 2 }
     public delegate void MediaSaveCallback(string error);
 
-    static Permission Save(byte[] bytes, string album, string filename, MediaSaveCallback callback)
+    static void Save(byte[] bytes, string album, string filename, MediaSaveCallback callback)
     {
         var dir = Path.Combine(Application.persistentDataPath, "Gallery", album);
         Directory.CreateDirectory(dir);
         File.WriteAllBytes(Path.Combine(dir, filename), bytes);
         callback?.Invoke(null);
-        return Permission.Granted;
     }
 
     /// <summary>Writes the texture as PNG.</summary>
-    public static Permission SaveImageToGallery(Texture2D image, string album, string filename, MediaSaveCallback callback = null)
+    public static void SaveImageToGallery(Texture2D image, string album, string filename, MediaSaveCallback callback = null)
     {
-        return Save(image.EncodeToPNG(), album, filename, callback);
+        Save(image.EncodeToPNG(), album, filename, callback);
     }
 
-    public static Permission SaveVideoToGallery(byte[] mediaBytes, string album, string filename, MediaSaveCallback callback = null)
+    public static void SaveVideoToGallery(byte[] mediaBytes, string album, string filename, MediaSaveCallback callback = null)
     {
-        return Save(mediaBytes, album, filename, callback);
+        Save(mediaBytes, album, filename, callback);
     }
 }
 

@@ -10,8 +10,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string stateName;
-        public bool IsName(string name) { return stateName == name; }
-        public int shortNameHash { get { return stateName == null ? 0 : stateName.GetHashCode(); } }
     }
 
     public class StateMachineBehaviour : ScriptableObject
@@ -34,7 +32,6 @@ namespace UnityEngine
         Dictionary<string, bool> bools = new Dictionary<string, bool>();
         Dictionary<string, bool> triggers = new Dictionary<string, bool>();
         Dictionary<string, int> ints = new Dictionary<string, int>();
-        Dictionary<string, float> floats = new Dictionary<string, float>();
         List<State> states = new List<State>();
         State current;
         float enteredAt;
@@ -42,7 +39,7 @@ namespace UnityEngine
         internal override void AfterClone()
         {
             bools = new Dictionary<string, bool>(bools); triggers = new Dictionary<string, bool>(triggers);
-            ints = new Dictionary<string, int>(ints); floats = new Dictionary<string, float>(floats);
+            ints = new Dictionary<string, int>(ints);
             states = new List<State>(states);
             current = states.FirstOrDefault();
         }
@@ -61,15 +58,12 @@ namespace UnityEngine
         public void BindState(string stateName, string parameter) { Find(stateName).boundParameter = parameter; }
         /// <summary>Leaves the state for the entry state once it has run this long (a transition with exit time).</summary>
         public void ExitAfter(string stateName, float seconds) { Find(stateName).exitAfter = seconds; }
-        /// <summary>Declares a bool parameter with its default.</summary>
-        public void AddBool(string parameter, bool value = false) { bools[parameter] = value; }
         public string currentStateName { get { return current?.name; } }
         public IEnumerable<KeyValuePair<string, object>> Parameters()
         {
             return bools.Select(p => new KeyValuePair<string, object>(p.Key, p.Value))
                 .Concat(triggers.Select(p => new KeyValuePair<string, object>(p.Key, p.Value)))
-                .Concat(ints.Select(p => new KeyValuePair<string, object>(p.Key, p.Value)))
-                .Concat(floats.Select(p => new KeyValuePair<string, object>(p.Key, p.Value))).ToList();
+                .Concat(ints.Select(p => new KeyValuePair<string, object>(p.Key, p.Value))).ToList();
         }
 
         State Find(string stateName) { return states.FirstOrDefault(s => s.name == stateName); }
@@ -82,9 +76,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) { triggers[name] = false; }
         public void SetInteger(string name, int value) { ints[name] = value; }
         public int GetInteger(string name) { return ints.TryGetValue(name, out var v) ? v : 0; }
-        public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0; }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { stateName = current?.name }; }
 
         /// <summary>Exits the current state and enters the named one.</summary>
         public void Play(string stateName)

@@ -38,10 +38,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume = 1;
-    }
+    public sealed class AudioListener : Behaviour { }
 
     public sealed class AudioSource : Behaviour
     {
@@ -50,7 +47,6 @@ namespace UnityEngine
         public float pitch = 1;
         public bool loop;
         public bool playOnAwake = true;
-        public bool mute;
         bool playing;
         float startedAt;
 
@@ -64,7 +60,6 @@ namespace UnityEngine
                 return Time.time - startedAt < clip.length / Math.Max(1e-4f, Math.Abs(pitch));
             }
         }
-        public float time { get { return playing ? Time.time - startedAt : 0; } }
 
         void OnEnable() { if (playOnAwake && clip != null && !playing) Play(); }
 
@@ -79,8 +74,6 @@ namespace UnityEngine
             startedAt = Time.time;
         }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
-        public void PlayOneShot(AudioClip c) { }
     }
 
     /// <summary>The microphone hears the signal the host supplies (silence when none).</summary>
@@ -90,7 +83,6 @@ namespace UnityEngine
         static int signalFrequency = 48000;
         static AudioClip recording;
         static bool looping;
-        static string device;
         static double position;
         static int signalAt;
 
@@ -102,18 +94,15 @@ namespace UnityEngine
             signalAt = 0;
         }
 
-        public static string[] devices { get { return new[] { "Built-in Microphone" }; } }
 
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
             recording = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
             looping = loop;
-            device = deviceName;
             position = 0;
             return recording;
         }
         public static void End(string deviceName) { recording = null; }
-        public static bool IsRecording(string deviceName) { return recording != null; }
         public static int GetPosition(string deviceName) { return recording == null ? 0 : (int)position; }
 
         static Microphone() { Engine.FrameEnded += Fill; Engine.Resetting += () => { recording = null; signal = null; }; }
@@ -156,16 +145,11 @@ namespace UnityEngine.Video
         VideoClip() { }
     }
 
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2 }
-
     public sealed class VideoPlayer : Behaviour
     {
         public VideoClip clip;
         public string url = "";
         public RenderTexture targetTexture;
-        public VideoAudioOutputMode audioOutputMode = VideoAudioOutputMode.Direct;
-        public bool playOnAwake;
-        public bool isLooping;
         float[] directVolume = { 1, 1, 1, 1, 1, 1, 1, 1 };
         AudioSource[] targetSources = new AudioSource[8];
         bool playing;
@@ -178,12 +162,11 @@ namespace UnityEngine.Video
             get
             {
                 if (!playing || !isActiveAndEnabled) return false;
-                return clip == null || isLooping || Time.time - startedAt < clip.length;
+                return clip == null || Time.time - startedAt < clip.length;
             }
         }
         public void Play() { playing = clip != null || !string.IsNullOrEmpty(url); startedAt = Time.time; }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { targetSources[trackIndex] = source; }
         public AudioSource GetTargetAudioSource(ushort trackIndex) { return targetSources[trackIndex]; }
         public void SetDirectAudioVolume(ushort trackIndex, float volume) { directVolume[trackIndex] = volume; }

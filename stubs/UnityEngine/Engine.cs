@@ -337,7 +337,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(src.name) { tag = src.tag, layer = src.layer };
+            var copy = new GameObject(src.name) { tag = src.tag };
             if (src.transform is RectTransform srt)
             {
                 var rt = (RectTransform)Activator.CreateInstance(typeof(RectTransform), true);
@@ -421,7 +421,6 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public Coroutine handle = new Coroutine();
-            public IEnumerator first;
             public int resumeFrame;
             public float resumeTime = float.NegativeInfinity;
             public bool endOfFrame;
@@ -436,21 +435,11 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!", owner);
                 return null;
             }
-            var r = new Routine { owner = owner, first = routine };
+            var r = new Routine { owner = owner };
             r.stack.Push(routine);
             routines.Add(r);
             Step(r);
             return r.handle;
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine handle, IEnumerator routine)
-        {
-            foreach (var r in routines.ToArray())
-                if (r.owner == owner && (handle == null && routine == null || r.handle == handle || r.first == routine))
-                {
-                    r.handle.done = true;
-                    routines.Remove(r);
-                }
         }
 
         /// <summary>Runs the routine up to its next yield and records what it waits for.</summary>

@@ -10,7 +10,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -18,7 +17,6 @@ namespace UnityEngine
         readonly int instanceId = ++nextId;
         string objectName = "";
         internal bool destroyed;
-        public HideFlags hideFlags;
 
         public string name
         {
@@ -26,7 +24,6 @@ namespace UnityEngine
             set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else objectName = value ?? ""; }
         }
 
-        public int GetInstanceID() { return instanceId; }
         /// <summary>Called on a copy made by Instantiate, to unshare the stand-in's own data.</summary>
         internal virtual void AfterCloneObject() { }
 
@@ -52,7 +49,6 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return Instantiate(original, position, rotation, null);
@@ -69,9 +65,6 @@ namespace UnityEngine
             for (int i = 0; i < found.Count; i++) array[i] = found[i];
             return array;
         }
-        public static T[] FindObjectsOfType<T>() where T : Object { return Engine.LiveObjects(typeof(T)).Cast<T>().ToArray(); }
-        public static T FindObjectOfType<T>() where T : Object { return Engine.LiveObjects(typeof(T)).Cast<T>().FirstOrDefault(); }
-        public static Object FindObjectOfType(Type type) { return Engine.LiveObjects(type).FirstOrDefault(); }
     }
 
     public sealed class GameObject : Object
@@ -81,7 +74,6 @@ namespace UnityEngine
         bool active = true;
         Transform transformComponent;
         public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
@@ -94,14 +86,12 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return transformComponent; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy
         {
             get { return !destroyed && active && (transformComponent.parent == null || transformComponent.parent.gameObject.activeInHierarchy); }
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -142,19 +132,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            Collect(transform, list, includeInactive);
-            return list.ToArray();
-        }
-        static void Collect<T>(Transform t, List<T> list, bool includeInactive)
-        {
-            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
-            list.AddRange(t.gameObject.GetComponents<T>());
-            foreach (var child in t.children.ToArray()) Collect(child, list, includeInactive);
-        }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
@@ -163,14 +140,6 @@ namespace UnityEngine
             Engine.SendMessage(this, methodName, value, options);
         }
 
-        public static GameObject Find(string name)
-        {
-            return Engine.LiveObjects(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
-        public static GameObject FindWithTag(string tag)
-        {
-            return Engine.LiveObjects(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        }
     }
 
     public class Component : Object
@@ -180,22 +149,11 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner?.transform; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
         internal virtual bool IsEnabled { get { return true; } }
 
-        public bool CompareTag(string t) { return owner.tag == t; }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-        public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
-        public void SendMessage(string methodName) { owner.SendMessage(methodName); }
-        public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            owner.SendMessage(methodName, value, options);
-        }
 
         /// <summary>Called on a stand-in component after Instantiate copied its fields, to unshare its own state.</summary>
         internal virtual void AfterClone() { }
@@ -221,10 +179,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine, null); }
-        public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, null, routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutine(this, null, null); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object

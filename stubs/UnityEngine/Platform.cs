@@ -12,13 +12,9 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float time { get; private set; }
-        public static float unscaledTime { get { return time; } }
         public static float timeSinceLevelLoad { get; internal set; }
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return time; } }
-        public static float timeScale = 1f;
 
         internal static void Advance(float dt)
         {
@@ -38,7 +34,6 @@ namespace UnityEngine
         public Vector2 position;
         public Vector2 deltaPosition;
         public TouchPhase phase;
-        public int tapCount;
     }
 
     public static class Input
@@ -102,14 +97,11 @@ namespace UnityEngine
         public static int touchCount { get { return touchList.Length; } }
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
         public static Touch GetTouch(int index) { return touchList[index]; }
-        public static bool touchSupported { get { return true; } }
         public static Vector3 mousePosition { get { return mouse; } }
         public static bool GetMouseButton(int button) { return held[button]; }
         public static bool GetMouseButtonDown(int button) { return held[button] && !wasHeld[button]; }
         public static bool GetMouseButtonUp(int button) { return !held[button] && wasHeld[button]; }
         public static bool GetKeyDown(string name) { return keysDown.Contains(name); }
-        public static bool GetKey(string name) { return keysDown.Contains(name); }
-        public static bool anyKeyDown { get { return keysDown.Count > 0; } }
         /// <summary>"Mouse X" and "Mouse Y" follow the mouse's movement this frame (0.1 per pixel).</summary>
         public static float GetAxis(string axisName)
         {
@@ -130,7 +122,6 @@ namespace UnityEngine
         public static int width = 1080;
         public static int height = 1920;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        public static float dpi = 420;
         internal static void Reset() { width = 1080; height = 1920; sleepTimeout = SleepTimeout.SystemSetting; }
     }
 
@@ -138,7 +129,6 @@ namespace UnityEngine
     public static class Cursor
     {
         public static CursorLockMode lockState = CursorLockMode.None;
-        public static bool visible = true;
     }
 
     public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
@@ -159,8 +149,6 @@ namespace UnityEngine
         }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         /// <summary>Set by Quit; the host's loop ends on it.</summary>
         public static bool quitRequested { get; private set; }
         public static void Quit()
@@ -176,42 +164,29 @@ namespace UnityEngine
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
         public static void SetInt(string key, int value) { values[key] = value; }
-        public static float GetFloat(string key, float defaultValue = 0) { return values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
-        public static void SetFloat(string key, float value) { values[key] = value; }
-        public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
-        public static void SetString(string key, string value) { values[key] = value; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { values.Remove(key); }
         public static void DeleteAll() { values.Clear(); }
-        public static void Save() { }
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
         /// <summary>Where log lines go; the console unless the host points it elsewhere.</summary>
         public static TextWriter output = Console.Out;
-        /// <summary>Every line logged, for the host's checks.</summary>
-        public static event Action<LogType, string> logged;
 
         static void Write(LogType type, string text)
         {
             output.WriteLine((type == LogType.Log ? "" : "[" + type + "] ") + text);
-            logged?.Invoke(type, text);
         }
         public static void Log(object message) { Write(LogType.Log, message?.ToString() ?? "Null"); }
         public static void Log(object message, Object context) { Log(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message?.ToString() ?? "Null"); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message?.ToString() ?? "Null"); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
     }
 
     public static class Handheld
@@ -231,9 +206,7 @@ namespace UnityEngine
         public AndroidJavaObject(string className, params object[] args) { }
         public T GetStatic<T>(string fieldName) { return default(T); }
         public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
         public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-        public void CallStatic(string methodName, params object[] args) { }
         public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject
@@ -244,16 +217,9 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public int buildIndex;
-        public string name;
-    }
-
     public static class SceneManager
     {
         /// <summary>Loads the scene registered for this build index at the end of the current frame.</summary>
         public static void LoadScene(int sceneBuildIndex) { Engine.RequestScene(sceneBuildIndex); }
-        public static Scene GetActiveScene() { return new Scene { buildIndex = Engine.loadedSceneIndex, name = "Scene" + Engine.loadedSceneIndex }; }
     }
 }

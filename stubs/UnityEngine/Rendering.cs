@@ -22,15 +22,13 @@ namespace UnityEngine
         }
 
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
+        const float nearClipPlane = 0.3f, farClipPlane = 1000f;
         public int cullingMask = -1;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
         public Rect rect = new Rect(0, 0, 1, 1);
         public DepthTextureMode depthTextureMode;
-        public float depth;
         float aspectValue;
         Matrix4x4? projection;
 
@@ -47,21 +45,19 @@ namespace UnityEngine
             get { return projection ?? Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); }
             set { projection = value; }
         }
-        public void ResetProjectionMatrix() { projection = null; }
 
         /// <summary>World to camera space, OpenGL style: the camera looks down -z.</summary>
         public Matrix4x4 worldToCameraMatrix
         {
             get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
         }
-        public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
         public void CopyFrom(Camera other)
         {
-            fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane;
+            fieldOfView = other.fieldOfView;
             cullingMask = other.cullingMask; clearFlags = other.clearFlags; backgroundColor = other.backgroundColor;
             targetTexture = other.targetTexture; rect = other.rect; depthTextureMode = other.depthTextureMode;
-            aspectValue = other.aspectValue; projection = other.projection; depth = other.depth;
+            aspectValue = other.aspectValue; projection = other.projection;
             transform.position = other.transform.position;
             transform.rotation = other.transform.rotation;
         }
@@ -93,15 +89,12 @@ namespace UnityEngine
     {
         public Collider collider;
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
-        public Transform transform { get { return collider?.transform; } }
     }
 
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         /// <summary>The distance along the ray to this collider, or null when it misses.</summary>
         internal virtual float? Intersect(Ray ray) { return null; }
     }
@@ -193,19 +186,15 @@ namespace UnityEngine
 
         T Get<T>(string key) { return properties.TryGetValue(key, out var v) && v is T t ? t : default(T); }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public int passCount { get { return 1; } }
         public bool SetPass(int pass) { return pass == 0; }
-        public bool HasProperty(string key) { return properties.ContainsKey(key); }
         public void SetFloat(string key, float v) { properties[key] = v; }
         public float GetFloat(string key) { return Get<float>(key); }
-        public void SetInt(string key, int v) { properties[key] = (float)v; }
         public void SetVector(string key, Vector4 v) { properties[key] = v; }
         public Vector4 GetVector(string key) { return Get<Vector4>(key); }
         public void SetColor(string key, Color v) { properties[key] = v; }
         public Color GetColor(string key) { return Get<Color>(key); }
         public void SetMatrix(string key, Matrix4x4 v) { properties[key] = v; }
-        public Matrix4x4 GetMatrix(string key) { return Get<Matrix4x4>(key); }
         public void SetTexture(string key, Texture v) { properties[key] = v; }
         public Texture GetTexture(string key) { return Get<Texture>(key); }
         public void SetTextureScale(string key, Vector2 v) { properties[key + "_ST.scale"] = v; }
@@ -250,7 +239,6 @@ namespace UnityEngine
         }
         public byte[] GetRawTextureData() { return (byte[])data.Clone(); }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
         public Color32[] GetPixels32()
         {
@@ -281,8 +269,6 @@ namespace UnityEngine
             }
         }
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length && i < width * height; i++) SetPixel32(i, colors[i]); }
-        public Color32 GetPixel(int x, int y) { return GetPixel32(y * width + x); }
-        public void SetPixel(int x, int y, Color c) { SetPixel32(y * width + x, c); }
 
         /// <summary>Reads from RenderTexture.active, or else from the screen, which holds Camera.main's background colour.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -368,8 +354,6 @@ namespace UnityEngine
         {
             return pixels != null && x >= 0 && y >= 0 && x < width && y < height && pixels.Length == width * height ? pixels[y * width + x] : new Color32(0, 0, 0, 0);
         }
-        public bool Create() { return true; }
-        public void Release() { pixels = null; }
     }
 
     /// <summary>Immediate-mode drawing; nothing is drawn here, but Clear fills RenderTexture.active.</summary>
@@ -396,8 +380,7 @@ namespace UnityEngine
         public Color32[] colors32 = new Color32[0];
         public int[] triangles = new int[0];
         public Bounds bounds;
-        public bool dynamic { get; private set; }
-        public void MarkDynamic() { dynamic = true; }
+        public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
         public void RecalculateBounds()
         {
@@ -452,10 +435,9 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
+            return new Sprite { texture = texture, name = texture?.name ?? "" };
         }
     }
 
@@ -472,7 +454,6 @@ namespace UnityEngine
         public void SetMesh(Mesh m) { mesh = m; }
         public void SetMaterial(Material m, int index) { material = m; }
         public void SetAlpha(float a) { alpha = a; }
-        public float GetAlpha() { return alpha; }
         public void SetColor(Color c) { color = c; }
         public void DisableRectClipping() { }
     }
@@ -480,15 +461,11 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha = 1;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
     public sealed class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public RenderMode renderMode;
     }
 
     public class UnityException : Exception { public UnityException(string message) : base(message) { } }

@@ -1,14 +1,13 @@
 // Stand-in for Unity's Transform and RectTransform: a parent/child hierarchy with local and world
 // position, rotation and scale; setting the parent keeps the world pose. Only the members the
 // scripts call.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space { World = 0, Self = 1 }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -57,10 +56,6 @@ namespace UnityEngine
         static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
         public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
         public Transform Find(string path)
         {
             Transform t = this;
@@ -88,9 +83,8 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -103,8 +97,6 @@ namespace UnityEngine
             Vector3 v = Quaternion.Inverse(localRotation) * (p - localPosition);
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
@@ -112,15 +104,12 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public void Translate(Vector3 v) { position = position + rotation * v; }
         public void LookAt(Vector3 target) { LookAt(target, Vector3.up); }
         public void LookAt(Vector3 target, Vector3 worldUp)
         {
             var d = target - position;
             if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, worldUp);
         }
-        public void LookAt(Transform target) { LookAt(target.position); }
     }
 
     public sealed class RectTransform : Transform

@@ -50,16 +50,12 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem) { currentInputModule = eventSystem; }
         internal EventSystem currentInputModule;
-        public bool used { get; private set; }
-        public void Use() { used = true; }
     }
 
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position;
-        public Vector2 delta;
-        public int pointerId;
     }
 
     public interface IEventSystemHandler { }
@@ -69,11 +65,10 @@ namespace UnityEngine.EventSystems
 
     public sealed class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
+        public static EventSystem current { get; private set; }
         void OnEnable() { if (current == null) current = this; }
         void OnDisable() { if (current == this) current = null; }
         /// <summary>No UI raycaster here: the pointer is never over a UI object.</summary>
-        public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 
@@ -117,24 +112,19 @@ namespace UnityEngine.UI
             get { return materialValue ?? (defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" })); }
             set { materialValue = value; }
         }
-        public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
     }
 
-    public class MaskableGraphic : Graphic { }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1;
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text = "";
     }
@@ -156,14 +146,10 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ToggleGroup : UIBehaviour { }
-
     public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
-        public ToggleGroup group;
-        public Graphic graphic;
         bool value = true;
         /// <summary>A new value invokes onValueChanged.</summary>
         public bool isOn
