@@ -122,12 +122,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>OnDisable; a deactivated object's coroutines stop too (a disabled behaviour's go on).</summary>
         static void Sleep(Component c)
+        {
+            routines.RemoveAll(r => r.owner == c);
+            Disable(c);
+        }
+
+        static void Disable(Component c)
         {
             if (!c.enabledCalled) return;
             c.enabledCalled = false;
             Send(c, "OnDisable");
-            routines.RemoveAll(r => r.owner == c);
         }
 
         static void Walk(GameObject go, Action<Component> action)
@@ -153,7 +159,7 @@ namespace UnityEngine
                 b.enabledCalled = true;
                 Send(b, "OnEnable");
             }
-            else if (!b.enabled) Sleep(b);
+            else if (!b.enabled) Disable(b);
         }
 
         internal static void Destroy(Object obj, float t)
