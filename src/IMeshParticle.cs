@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A particle that ParticleMesh<T> can draw: the centre and half-size of its quad.
+/// A particle that ParticleMesh can draw: the centre and half-size of its quad.
 /// </summary>
 public interface IMeshParticle
 {
