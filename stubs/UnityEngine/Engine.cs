@@ -22,7 +22,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<float, Object>> timedDestroy = new List<KeyValuePair<float, Object>>();
         static readonly List<Routine> routines = new List<Routine>();
         static readonly Dictionary<int, Action> scenes = new Dictionary<int, Action>();
-        static readonly Dictionary<(Type, string, Type), MethodInfo> messageCache = new Dictionary<(Type, string, Type), MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static List<Component> loadingScene;
         static int pendingScene = -1;
         static bool inFrame, cloning;
@@ -213,9 +213,10 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- messages
 
-        static MethodInfo FindMethod(Type type, string name, Type argType)
+        /// <summary>The most derived method of that name taking no arguments (or only optional ones), any visibility.</summary>
+        static MethodInfo FindMethod(Type type, string name)
         {
-            var key = (type, name, argType);
+            var key = (type, name);
             if (messageCache.TryGetValue(key, out var found)) return found;
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component)
                  && t != typeof(Object) && t != typeof(ScriptableObject) && t != typeof(StateMachineBehaviour); t = t.BaseType)
@@ -224,7 +225,7 @@ namespace UnityEngine
                 {
                     if (m.Name != name || m.IsGenericMethodDefinition) continue;
                     var ps = m.GetParameters();
-                    if (ps.Length == 0 || (ps.Length == 1 && (argType != null ? ps[0].ParameterType.IsAssignableFrom(argType) : ps[0].IsOptional)))
+                    if (ps.All(p => p.IsOptional))
                     {
                         found = m;
                         break;
@@ -237,23 +238,21 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a message on one object if its type has it; an exception is logged.</summary>
-        internal static bool Send(Object target, string name, object arg = null)
+        internal static bool Send(Object target, string name)
         {
-            var m = FindMethod(target.GetType(), name, arg?.GetType());
+            var m = FindMethod(target.GetType(), name);
             if (m == null) return false;
-            var ps = m.GetParameters();
-            object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].IsOptional ? ps[0].DefaultValue : null) };
-            try { m.Invoke(target, args); }
+            try { m.Invoke(target, m.GetParameters().Select(p => p.DefaultValue).ToArray()); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException, target); }
             return true;
         }
 
-        internal static void SendMessage(GameObject go, string name, object value, SendMessageOptions options)
+        internal static void SendMessage(GameObject go, string name, SendMessageOptions options)
         {
             bool answered = false;
             if (go.activeInHierarchy)
                 foreach (var c in go.components.ToArray())
-                    if (c is MonoBehaviour && !c.destroyed) answered |= Send(c, name, value);
+                    if (c is MonoBehaviour && !c.destroyed) answered |= Send(c, name);
             if (!answered && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + name + " has no receiver!", go);
         }

@@ -133,11 +133,9 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
-            Engine.SendMessage(this, methodName, value, options);
+            Engine.SendMessage(this, methodName, options);
         }
 
     }
