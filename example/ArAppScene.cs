@@ -222,6 +222,8 @@ public static partial class Scenes
         Btn("ExplorationButton", explorationCard.transform, lore.ExplorationBTN, click);
 
         var lockToggle = Tgl("LockToggle", placementPanel.transform, false);
+        // Saved not interactable, as the Placement state the scene starts in has it.
+        lockToggle.interactable = false;
         lockToggle.onValueChanged.AddListener(overlayController.LockTogglePressed);
         lockToggle.onValueChanged.AddListener(hotspotController.SetHotspotsMapLockedToggle);
         lockToggle.gameObject.AddComponent<Audio_BtnEFX>().clips = new[] { click };

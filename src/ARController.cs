@@ -64,7 +64,8 @@ public class ARController : MonoBehaviour
 
     public void HoldTrackingPos()
     {
-        ActiveMapPrefab.transform.position = MapPrefabToPlace.transform.position;
+        if (ActiveMapPrefab != null)
+            ActiveMapPrefab.transform.position = MapPrefabToPlace.transform.position;
     }
 
     public void ReloadExperience()

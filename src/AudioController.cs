@@ -352,9 +352,11 @@ public class AudioController : MonoBehaviour
     {
         efxVolume = volume;
 
-        // Only active sources change here. Available sources keep the old volume until
-        // UpdateVolume or new creation, and a reused source can play at the old level.
         foreach(AudioSource source in activeAudioSources)
+        {
+            source.volume = volume;
+        }
+        foreach(AudioSource source in availableAudioSources)
         {
             source.volume = volume;
         }

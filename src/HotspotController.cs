@@ -73,7 +73,9 @@ public class HotspotController : MonoBehaviour
                 if (Physics.Raycast(ray, out hit))
                 {
                     var hitObject = hit.collider;
-                    if (hitObject != null && hitObject.gameObject.GetComponent<Hotspot>())
+                    // A hotspot whose card is of type none opens nothing, so nothing changes.
+                    if (hitObject != null && hitObject.gameObject.GetComponent<Hotspot>()
+                        && hitObject.gameObject.GetComponent<Hotspot>().cardContent.type != LoreCardContent.LoreType.none)
                     {
                         reticle.SetBool("AllowToolTips", false);
                         var hs = hitObject.gameObject.GetComponent<Hotspot>();

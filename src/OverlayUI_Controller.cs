@@ -521,7 +521,10 @@ public class OverlayUI_Controller : MonoBehaviour
     public IEnumerator BeginLock()
     {
         yield return new WaitForSeconds(1f);
-        arController.locked = true;
-        lockToggle.isOn = true;
+        if (aRStateController.currentState == ARStateController.ARMapState.Locked)
+        {
+            arController.locked = true;
+            lockToggle.isOn = true;
+        }
     }
 }

@@ -35,6 +35,10 @@ public class AudioTests : ArTest
         Run("click EffectsToggle", "click HotspotToggle");
         Assert.Equal("Click", ActiveSources.Single().clip.name);
 
+        // A source muted while it plays comes back at the unmuted volume.
+        Run("click EffectsToggle", "frames 20", "click EffectsToggle", "click HotspotToggle");
+        Assert.True(Obj("Audio").GetComponents<AudioSource>().Where(s => s != Ambient).All(s => s.volume == 1f));
+
         var taken = Enumerable.Range(0, 10).Select(i => Audio.GetSource()).ToList();
         Assert.Equal(9, taken.Count(s => s != null));
         Assert.Null(Audio.GetSource());

@@ -77,4 +77,14 @@ public class CaptureTests : ArTest
         Assert.Contains("NativeShare: video " + file, log.ToString());
         Assert.False(player.isPlaying);
     }
+
+    [Fact]
+    public void CaptureBeforeTheMapIsPlaced()
+    {
+        Run("click PhotoButton", "frames 2");
+        Assert.True(Shown("SharePanel"));
+        Run("click StateButton", "click VideoButton", "frames 30", "click VideoButton");
+        Assert.False(Get<CaptureController>("Capture").isRecording);
+        Assert.Single(Directory.GetFiles(Path.Combine(DataPath, "Gallery", "GOW"), "*.mp4"));
+    }
 }

@@ -27,6 +27,17 @@ public class HotspotTests : ArTest
     }
 
     [Fact]
+    public void AHotspotWithoutACardChangesNothing()
+    {
+        PlaceAndLock();
+        Tap("Hotspot_None");
+        Run("frames 2");
+        Assert.True(Get<Animator>("Reticle").GetBool("AllowToolTips"));
+        Tap("Hotspot_Image");
+        Assert.Equal(Menu.loreCardImage, Menu);
+    }
+
+    [Fact]
     public void HotspotsAndLabelsFaceTheCamera()
     {
         PlaceAndLock();

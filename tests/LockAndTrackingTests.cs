@@ -31,6 +31,19 @@ public class LockAndTrackingTests : ArTest
         Assert.Equal(Menu.placement, Menu);
         Assert.False(Get<Animator>("Map").GetBool("Active"));
         Assert.False(AnyCollider);
+
+        // An unlock within the lock's second stays unlocked.
+        Run("touch 540 960", "click LockToggle", "frames 20", "click LockToggle", "frames 70");
+        Assert.Equal(State.Placement, MapState);
+        Assert.False(Get<UnityEngine.UI.Toggle>("LockToggle").isOn);
+    }
+
+    [Fact]
+    public void OnAFirstLaunchTheLockWaitsForTheMap()
+    {
+        Run("scene 0", "frames 190", "click IntroButton", "click LockToggle", "frames 61");
+        Assert.Equal(State.Placement, MapState);
+        Assert.False(Get<ARController>("AR").locked);
     }
 
     [Fact]
