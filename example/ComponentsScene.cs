@@ -163,17 +163,27 @@ public static partial class Scenes
         spawn.SetPixels32(pixels);
         shapeMesh.spawnTexture = spawn;
 
-        var audio = Obj("AudioDisplay", canvas);
-        var display = audio.AddComponent<AudioDisplay>();
-        display.loopMode = true;
-        display.amplitudeRawImage = Add<RawImage>("AmplitudeImage", audio.transform);
-        display.waveRawImage = Add<RawImage>("WaveImage", audio.transform);
-        display.spectrumRawImage = Add<RawImage>("SpectrumImage", audio.transform);
         var tone = AudioClip.Create("Tone440", 48000, 1, 48000, false);
         var samples = new float[48000];
         for (int i = 0; i < samples.Length; i++) samples[i] = 0.5f * Mathf.Sin(2 * Mathf.PI * 440 * i / 48000f);
         tone.SetData(samples, 0);
-        display.displayClip = tone;
+        var display = AudioDisplayWithImages("AudioDisplay", "", canvas, tone);
+        display.loopMode = true;
+        // The second display does not go live: it draws the whole clip once, when enabled.
+        var clipDisplay = AudioDisplayWithImages("ClipDisplay", "Clip", canvas, tone);
+        clipDisplay.goLiveOnEnable = false;
+        clipDisplay.ampScrolling = false;
+        clipDisplay.waveScrolling = false;
+    }
+
+    static AudioDisplay AudioDisplayWithImages(string name, string imagePrefix, Transform canvas, AudioClip clip)
+    {
+        var display = Add<AudioDisplay>(name, canvas);
+        display.amplitudeRawImage = Add<RawImage>(imagePrefix + "AmplitudeImage", display.transform);
+        display.waveRawImage = Add<RawImage>(imagePrefix + "WaveImage", display.transform);
+        display.spectrumRawImage = Add<RawImage>(imagePrefix + "SpectrumImage", display.transform);
+        display.displayClip = clip;
+        return display;
     }
 
     // ---------------------------------------------------------------- 18: input helpers

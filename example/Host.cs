@@ -11,7 +11,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Reads the device's input as commands (shared/JOBS.md) and runs frames as it goes. The tests
+/// Reads the device's input as commands (the README's command list) and runs frames as it goes. The tests
 /// drive the app through the same commands.
 /// </summary>
 public sealed class Host
@@ -53,6 +53,11 @@ public sealed class Host
                 case "mouse": Mouse(Int(parts[1]), F(parts[2]), F(parts[3]), F(parts[4]), F(parts[5]), Int(parts[6])); break;
                 case "key": Input.PressKey(parts[1]); Engine.RunFrame(); break;
                 case "click": Click(string.Join(" ", parts.Skip(1))); break;
+                case "press":
+                    int n = parts.Length;
+                    Press(string.Join(" ", parts.Skip(1).Take(n - 6)), F(parts[n - 5]), F(parts[n - 4]), F(parts[n - 3]), F(parts[n - 2]), Int(parts[n - 1]));
+                    break;
+                case "set": SetMember(string.Join(" ", parts.Skip(1).Take(parts.Length - 3)), parts[parts.Length - 2], parts[parts.Length - 1]); break;
                 case "permission": AndroidPermissionsManager.SetNextAnswer(parts[1] == "allow"); break;
                 case "mic": Mic(string.Join(" ", parts.Skip(1))); break;
                 case "scene": SceneManager.LoadScene(Int(parts[1])); break;
@@ -146,19 +151,85 @@ public sealed class Host
         return Engine.AllGameObjects().FirstOrDefault(g => g.name == name);
     }
 
-    void Click(string name)
+    /// <summary>The components of the named object that take this pointer event, or null when there are none.</summary>
+    static T[] Handlers<T>(string name)
     {
         var go = Find(name);
-        var target = go == null ? null : go.GetComponents<Component>().OfType<IPointerClickHandler>().FirstOrDefault();
-        if (target == null)
+        var handlers = go == null ? new T[0] : go.GetComponents<Component>().OfType<T>().ToArray();
+        return handlers.Length == 0 ? null : handlers;
+    }
+
+    /// <summary>Unity's UI gets no pointer events while there is no enabled EventSystem.</summary>
+    bool Delivered(string command)
+    {
+        if (EventSystem.current != null) return true;
+        output.WriteLine(command + " not delivered: no EventSystem is enabled");
+        return false;
+    }
+
+    /// <summary>As the event system does, an exception from a handler is logged and the run goes on.</summary>
+    static void Send(Action send)
+    {
+        try { send(); }
+        catch (Exception e) { Debug.LogException(e); }
+    }
+
+    void Click(string name)
+    {
+        var targets = Handlers<IPointerClickHandler>(name);
+        if (targets == null)
         {
             output.WriteLine("error: no Button or Toggle named '" + name + "'");
             return;
         }
+        if (!Delivered("click")) return;
         var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
-        // As the event system does, an exception from a handler is logged and the run goes on.
-        try { target.OnPointerClick(data); }
-        catch (Exception e) { Debug.LogException(e); }
+        Send(() => targets[0].OnPointerClick(data));
+    }
+
+    /// <summary>Pointer down on the object at x1,y1, a drag event each frame to x2,y2, then the pointer lifts.</summary>
+    void Press(string name, float x1, float y1, float x2, float y2, int frames)
+    {
+        var down = Handlers<IPointerDownHandler>(name) ?? new IPointerDownHandler[0];
+        var drag = Handlers<IDragHandler>(name) ?? new IDragHandler[0];
+        if (down.Length + drag.Length == 0)
+        {
+            output.WriteLine("error: no UI object named '" + name + "' that takes a press or drag");
+            return;
+        }
+        if (!Delivered("press")) return;
+        var data = new PointerEventData(EventSystem.current) { position = new Vector2(x1, y1) };
+        Input.SetMouse(data.position, 0);
+        foreach (var h in down) Send(() => h.OnPointerDown(data));
+        Engine.RunFrame();
+        for (int i = 1; i <= frames; i++)
+        {
+            data.position = Vector2.Lerp(new Vector2(x1, y1), new Vector2(x2, y2), (float)i / frames);
+            Input.SetMouse(data.position, 0);
+            foreach (var h in drag) Send(() => h.OnDrag(data));
+            Engine.RunFrame();
+        }
+        Input.SetMouse(data.position);
+        Engine.RunFrame();
+    }
+
+    /// <summary>Sets a public number or true/false field or property on the first component of the object that has it.</summary>
+    void SetMember(string name, string member, string value)
+    {
+        var go = Find(name);
+        if (go == null) { output.WriteLine("error: no object named '" + name + "'"); return; }
+        foreach (var c in go.GetComponents<Component>())
+        {
+            var field = c.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public);
+            var property = field == null ? c.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public) : null;
+            var type = field != null ? field.FieldType : property != null && property.CanWrite ? property.PropertyType : null;
+            if (type == null || !type.IsPrimitive) continue;
+            var converted = Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            if (field != null) field.SetValue(c, converted);
+            else property.SetValue(c, converted);
+            return;
+        }
+        output.WriteLine("error: '" + name + "' has no number or true/false field or property '" + member + "'");
     }
 
     void Mic(string file)
@@ -223,7 +294,7 @@ public sealed class Host
             return string.Format(CultureInfo.InvariantCulture, "{0} (Texture2D {1}x{2}, bytes mean {3:0.#} max {4})", t.name, t.width, t.height,
                 raw.Length == 0 ? 0 : raw.Average(b => (double)b), raw.Length == 0 ? 0 : raw.Max());
         }
-        if (v is Material m && m != null && m.mainTexture != null) return m.name + " (Material, mainTexture " + Format(m.mainTexture) + ")";
+        if (v is Material m && m != null) return m.name + " (Material" + string.Concat(m.Properties().Select(p => ", " + p.Key + " = " + Format(p.Value))) + ")";
         if (v is UnityEngine.Object o) return o == null ? "null" : o.name + " (" + o.GetType().Name + ")";
         if (v == null) return "null";
         if (v is string s) return "\"" + s.Replace("\n", "\\n") + "\"";
@@ -236,6 +307,10 @@ public sealed class Host
             var shown = items.Take(8).Select(Format);
             return "[" + string.Join(", ", shown) + (items.Count > 8 ? ", ... (" + items.Count + ")" : "") + "]";
         }
+        var type = v.GetType();
+        // A struct without its own text, such as a particle: its public fields.
+        if (type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.GetMethod("ToString", Type.EmptyTypes).DeclaringType == typeof(ValueType))
+            return "{ " + string.Join(", ", type.GetFields(BindingFlags.Instance | BindingFlags.Public).Select(f => f.Name + " = " + Format(f.GetValue(v)))) + " }";
         return Convert.ToString(v, CultureInfo.InvariantCulture);
     }
 }

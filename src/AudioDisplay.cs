@@ -131,9 +131,9 @@ public class AudioDisplay : MonoBehaviour
 			if (waveScrolling)
 			{
 				// The window is the texel count, plus the trigger range when syncing, scaled by
-				// clip rate over display rate. At 48000 Hz for both and 512 + 128 texels, this is
-				// floor(640 × 95999 / 48000) = 1279 samples.
-				int requiredSamples = (int)Math.Floor((waveTriggerSync ? waveTextureSize + waveTriggerRange : waveTextureSize) * ((double)audioClip.frequency + waveDisplayFrequency - 1) / waveDisplayFrequency);
+				// clip rate over display rate and rounded up. At 48000 Hz for both and 512 + 128
+				// texels, this is ceil(640 × 48000 / 48000) = 640 samples.
+				int requiredSamples = (int)Math.Floor(((double)(waveTriggerSync ? waveTextureSize + waveTriggerRange : waveTextureSize) * audioClip.frequency + waveDisplayFrequency - 1) / waveDisplayFrequency);
 				int startPos = Microphone.GetPosition(micName) % audioClip.samples - requiredSamples;
 				while (startPos < 0)
 				{
@@ -172,7 +172,7 @@ public class AudioDisplay : MonoBehaviour
 			}
 			else
 			{
-				int requiredSamples = (int)Math.Floor(waveTextureSize * ((double)audioClip.frequency + audioClip.samples - 1) / audioClip.samples);
+				int requiredSamples = (int)Math.Floor(((double)waveTextureSize * audioClip.frequency + audioClip.samples - 1) / audioClip.samples);
 				waveBuffer.FillFromAudioClip(audioClip);
 				waveBuffer.DownMixToMono();
 				waveBuffer.QuickResample(requiredSamples);

@@ -88,9 +88,7 @@ public class HudPositioning3D : MonoBehaviour {
 			} else {
 				rightVector = Vector3.Cross( heading, cam.transform.up ).normalized;
 			}
-			// The result is an offset vector, not added to any origin, so this gives a world
-			// position only when the parent sits at the origin.
-			transform.position = rightVector * relativePosition.x + up * relativePosition.y - heading * relativePosition.z;
+			transform.position = sourceParentObject.position + rightVector * relativePosition.x + up * relativePosition.y - heading * relativePosition.z;
 
 			if( rotate ) {
 				heading = ( cam.transform.position - transform.position ).normalized;

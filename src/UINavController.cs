@@ -214,7 +214,11 @@ public class UINavController : MonoBehaviour
 
         bool ptIsDot = true;
 
+        // The dropped entries' layers are released after the new path has added its own, so a
+        // layer both use is not hidden and reshown.
+        List<UINav> dropped = new List<UINav>();
         if (atroot) {
+            dropped.AddRange(uiTargetState);
             uiTargetState.Clear();
         }
 
@@ -239,6 +243,9 @@ public class UINavController : MonoBehaviour
 				ptIsDot=false;
 			}
             currIndex++;
+        }
+        foreach (UINav nav in dropped) {
+            RemoveLayersFor(nav);
         }
         // If no transition started, the post actions run now. Otherwise they run when the last
         // step finishes.

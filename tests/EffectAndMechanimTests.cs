@@ -57,8 +57,12 @@ public class MechanimTests : ComponentTest
     {
         Run("click BlockUIRig", "frames 2");
         Assert.False(Get<EventSystem>("EventSystem").enabled);
+        Run("click DebugButton");
+        Assert.False(Obj("DebugPanel").activeSelf);
         Run("frames 60");
         Assert.True(Get<EventSystem>("EventSystem").enabled);
+        Run("click DebugButton");
+        Assert.True(Obj("DebugPanel").activeSelf);
 
         var destroyed = Obj("DestroyRig");
         Run("click DestroyRig", "frames 2");

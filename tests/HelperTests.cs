@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -59,12 +58,7 @@ public class InputHelperTests : ComponentTest
         Assert.Equal(45f, e.y, 2);
         Assert.Equal(new Vector2(0.75f, 0.75f), Get<RectTransform>("SliderHandle").anchorMin);
 
-        var trigger = Get<EventTrigger>("TurntableControl");
-        var data = new PointerEventData(EventSystem.current);
-        Run("mouse 0 540 600 0 0 1");
-        trigger.OnPointerDown(data);
-        Run("mouse 0 270 600 0 0 1");
-        trigger.OnDrag(data);
+        Run("press TurntableControl 540 600 270 600 10");
         Assert.Equal(90f, Obj("Turntable").transform.localEulerAngles.y, 2);
     }
 }
@@ -74,23 +68,23 @@ public class TransformHelperTests : ComponentTest
     [Fact]
     public void HelpersFollowTheirSources()
     {
-        Run("camera 1 0 0 0 0 0", "frames 1");
+        Run("frames 1");
         var hud = Obj("Hud").transform;
+        Assert.True((hud.position - new Vector3(0.5f, 0.25f, 2)).magnitude < 1e-4f);
+        Run("camera 1 0 0 0 0 0", "frames 1");
         var heading = (new Vector3(1, 0, 0) - new Vector3(0, 0, 2)).normalized;
         var right = Vector3.Cross(heading, Vector3.up).normalized;
-        Assert.True((hud.position - (right * 0.5f + Vector3.up * 0.25f)).magnitude < 1e-4f);
+        Assert.True((hud.position - (new Vector3(0, 0, 2) + right * 0.5f + Vector3.up * 0.25f)).magnitude < 1e-4f);
         Assert.True(Vector3.Dot(hud.rotation * Quaternion.Inverse(Quaternion.Euler(0, 180, 0)) * Vector3.forward, (new Vector3(1, 0, 0) - hud.position).normalized) > 0.99f);
 
         Assert.Equal(new Vector3(1080f / 1920f, 1, 1), Obj("AspectQuad").transform.localScale);
         Assert.Equal(new Vector3(1, 0, 0), Obj("CloneCamera").transform.position);
-        Get<Camera>("Main Camera").fieldOfView = 40;
-        Run("frames 1");
+        Run("set Main Camera fieldOfView 40", "frames 1");
         Assert.Equal(40f, Get<Camera>("UICamera").fieldOfView);
         Assert.Equal(DepthTextureMode.Depth, Get<Camera>("DepthCamera").depthTextureMode);
 
         Assert.True(Obj("TimedBanner").activeSelf);
-        Get<SpriteFrameAnimator>("SpriteAnimation").currentImage = 2;
-        Run("frames 140");
+        Run("set SpriteAnimation currentImage 2", "frames 140");
         Assert.False(Obj("TimedBanner").activeSelf);
         Assert.Equal("Frame2", Get<Image>("SpriteAnimation").sprite.texture.name);
     }

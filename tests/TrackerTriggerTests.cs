@@ -136,15 +136,16 @@ public class ParticleAndAudioDisplayTests : ComponentTest
         Assert.InRange(amp.Max(), (byte)120, (byte)130);
         var wave = Field<Texture2D>(display, "waveTexture").GetRawTextureData();
         Assert.True(wave.Max() > 180 && wave.Min() < 76);
+        // The waveform reads the newest 512 + 128 samples, no older ones.
+        Assert.Equal(640, Field<AudioBuffer>(display, "waveBuffer").GetSampleCount());
         var spectrum = Field<Texture2D>(display, "spectrumTexture").GetRawTextureData();
         int peak = System.Array.IndexOf(spectrum, spectrum.Max());
         Assert.InRange(peak, 30, 34);
 
-        display.goLiveOnEnable = false;
-        Run("mic " + file);
-        display.gameObject.SetActive(false);
-        display.gameObject.SetActive(true);
-        Assert.Same(display.displayClip, display.audioClip);
-        Assert.True(Field<Texture2D>(display, "ampTexture").GetRawTextureData().Max() > 100);
+        // The display that does not go live spreads its whole 1 s clip over the 512 texels.
+        var clipDisplay = Get<AudioDisplay>("ClipDisplay");
+        Assert.Same(clipDisplay.displayClip, clipDisplay.audioClip);
+        Assert.True(Field<Texture2D>(clipDisplay, "ampTexture").GetRawTextureData().Max() > 100);
+        Assert.Equal(512, Field<AudioBuffer>(clipDisplay, "waveBuffer").GetSampleCount());
     }
 }

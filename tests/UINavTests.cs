@@ -59,6 +59,14 @@ public class UINavTests : SceneTest
         Nav.ChangeState("./Popup");
         Run("frames 3");
         Assert.Equal("/Settings/Popup", Nav.GetCurrentState());
+        // A rooted path releases the layers of the screens it drops, and keeps those it shares.
+        Nav.ChangeState("/Menu");
+        Nav.ChangeState("/Menu/Popup");
+        Run("frames 6");
+        Assert.True(Obj("StatusBar").activeSelf);
+        Nav.ChangeState("/Home");
+        Run("frames 4");
+        Assert.False(Obj("StatusBar").activeSelf);
         Nav.ChangeState("/Nowhere");
         Assert.Contains("UINav object \"Nowhere\" not found.", log.ToString());
     }

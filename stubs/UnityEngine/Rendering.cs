@@ -201,6 +201,8 @@ namespace UnityEngine
         public Vector2 GetTextureScale(string key) { return properties.TryGetValue(key + "_ST.scale", out var v) ? (Vector2)v : Vector2.one; }
         public void SetTextureOffset(string key, Vector2 v) { properties[key + "_ST.offset"] = v; }
         public Vector2 GetTextureOffset(string key) { return Get<Vector2>(key + "_ST.offset"); }
+        /// <summary>The properties scripts have set, by name (the host's inspect shows them).</summary>
+        public IEnumerable<KeyValuePair<string, object>> Properties() { return properties; }
     }
 
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, R8 = 63 }
