@@ -116,6 +116,12 @@ public class AudioBufferTests
         var down = Make(2, 8, 0, 0, 1, -1, 2, -2, 3, -3);
         down.InterpolatedResample(4);
         Near(new float[] { 0, 0, 2, -2 }, down.GetSamples());
+        foreach (var channels in new[] { 1, 2 })
+        {
+            var sixfold = new AudioBuffer(80, 8000, channels);
+            sixfold.InterpolatedResample(48000);
+            Assert.Equal(480, sixfold.GetSampleCount());
+        }
 
         Near(new float[] { 0.5f, 0.25f }, Make(1, 8, 0.1f, -0.5f, 0.25f, 0.2f).GenerateAmplitudesFast(2));
         var stereo = Make(2, 8, 0.1f, -0.2f, 0.3f, 0.05f, -0.4f, 0.1f, 0.2f, 0.6f);
@@ -136,6 +142,9 @@ public class AudioBufferTests
         Near(new float[] { 7, 8, 9, 0, 1 }, b.GetSamples());
         b.FillFromAudioClip(clip, 2, 3);
         Near(new float[] { 2, 3, 4 }, b.GetSamples());
+        var stereo = Make(2, 10, Enumerable.Range(0, 20).Select(i => i % 2 == 0 ? i / 2f : -i / 2).ToArray()).CreateAudioClip("stereo");
+        b.FillFromAudioClip(stereo, 7, 5);
+        Near(new float[] { 7, -7, 8, -8, 9, -9, 0, 0, 1, -1 }, b.GetSamples());
         b.FillFromAudioClip(clip);
         Assert.Equal(10, b.GetSampleCount());
         Assert.Equal(9f, b.GetSample(9));

@@ -22,6 +22,7 @@ public class DirectoryTests : IDisposable
         Assert.Equal("00000010", DirectoryQueueManager.IncrementName("0000000z", 8));
         Assert.Equal("0a", DirectoryQueueManager.IncrementName("09", 2));
         Assert.Equal("00", DirectoryQueueManager.IncrementName("ZZ", 2));
+        Assert.Equal("0z1", DirectoryQueueManager.IncrementName("0z0", 3));
         Assert.True(DirectoryQueueManager.StringLessThan("ab", "abc"));
         Assert.False(DirectoryQueueManager.StringLessThan("b", "abc"));
 
@@ -71,6 +72,12 @@ public class DirectoryTests : IDisposable
         Assert.Empty(dlc.new_dirs);
         Assert.Equal(new[] { b }, dlc.gone_dirs);
         Assert.Equal(new[] { a }, dlc.load_dirs);
+        dlc.ScanForDirectories();
+        Assert.Empty(dlc.gone_dirs);
+        Directory.Delete(root + "b.disable");
+        dlc.ScanForDirectories();
+        Assert.Equal(new[] { b }, dlc.new_dirs);
+        Assert.Equal(new[] { b }, dlc.load_dirs);
 
         var update = Dir("a.update");
         File.WriteAllText(Path.Combine(update, "fresh.txt"), "new");
@@ -95,11 +102,13 @@ public class RingBufferTests
     public void BufferKeepsOrderAndRefusesWhenFullOrEmpty()
     {
         var b = new Buffer<int>(4);
+        Assert.Equal(4, b.space);
         b.Write(new[] { 1, 2, 3 });
         Assert.Equal(1, b.Read());
         b.Write(4);
         b.Write(5);
         Assert.Equal(4, b.fill);
+        Assert.Equal(0, b.space);
         Assert.Throws<IndexOutOfRangeException>(() => b.Write(6));
         Assert.Equal(new[] { 2, 3, 4, 5 }, b.PeekValues(10));
         Assert.Equal(new[] { 4, 5 }, b.PeekLastValues(2));

@@ -79,6 +79,15 @@ public class DownloadManagerTests : IDisposable
             }
             int from = 0;
             var range = ctx.Request.Headers["Range"];
+            if (ctx.Request.Url.AbsolutePath == "/drop" && range == null)
+            {
+                // The connection drops after part of the body.
+                res.ContentLength64 = content.Length;
+                res.OutputStream.Write(content, 0, 100000);
+                res.OutputStream.Flush();
+                res.Abort();
+                return;
+            }
             if (range != null && range.StartsWith("bytes="))
             {
                 from = int.Parse(range.Substring(6).TrimEnd('-'));
@@ -153,5 +162,13 @@ public class DownloadManagerTests : IDisposable
         Assert.Equal(DownloadManager.Download.STATUS.COMPLETED, d.status);
         Assert.Contains("bytes=100000-", ranges);
         Assert.Equal(content, File.ReadAllBytes(dst));
+
+        // A connection lost mid-transfer resumes in the same run.
+        string dropTmp = Path.Combine(dir, "d.part"), dropDst = Path.Combine(dir, "d.bin");
+        var dropped = Wait(DownloadManager.StartDownload(url + "drop", dropTmp, dropDst));
+        Assert.Equal("Server connection lost (E0004)", dropped.message);
+        DownloadManager.LaunchThread(dropped);
+        Assert.Equal(DownloadManager.Download.STATUS.COMPLETED, Wait(dropped).status);
+        Assert.Equal(content, File.ReadAllBytes(dropDst));
     }
 }

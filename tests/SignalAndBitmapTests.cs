@@ -18,6 +18,17 @@ public class SignalTests
         Assert.Same(spectrum, fft.Calculate(sine, 512));
         Assert.NotSame(spectrum, fft.Calculate(sine, 0, true));
         Assert.Equal(4u, FastFourierTransform.BitReverse(1, 3));
+
+        // Every butterfly of every stage: an impulse is flat, a sine on bin 20 has no floor.
+        var fft512 = new FastFourierTransform();
+        var impulse = new float[512];
+        impulse[1] = 1;
+        Assert.All(fft512.Calculate(impulse, 0), v => Assert.Equal(4f / 512, v, 5));
+        var bin20 = Enumerable.Range(0, 512).Select(i => (float)Math.Sin(2 * Math.PI * 20 * i / 512)).ToArray();
+        var lines = fft512.Calculate(bin20, 0);
+        Assert.Equal(0.5f, lines[19], 3);
+        Assert.Equal(0.5f, lines[20], 3);
+        Assert.All(lines.Where((v, i) => i != 19 && i != 20), v => Assert.True(v < 1e-3f));
     }
 
     [Fact]

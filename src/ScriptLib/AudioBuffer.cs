@@ -473,9 +473,7 @@ namespace ScriptLib
 			this.AllocateSamples(sample_count, ac.frequency, ac.channels);
 			if (sample_count + start > ac.samples)
 			{
-				// The check compares the length against sample_count, but the array holds
-				// sample_count * channels, so multi-channel clips reallocate on every call.
-				if (this.wraparoundbugfix == null || this.wraparoundbugfix.Length != sample_count)
+				if (this.wraparoundbugfix == null || this.wraparoundbugfix.Length != sample_count*ac.channels)
 				{
 					this.wraparoundbugfix = new float[sample_count*ac.channels];
 				}
@@ -483,13 +481,14 @@ namespace ScriptLib
 				ac.GetData(this.samples, 0);
 				ac.GetData(this.wraparoundbugfix, ac.samples - sample_count);
 				
-				int index = sample_count - 1;
-				int seek = sample_count - count1;
+				// The moves run over interleaved values, so frame counts are scaled by the channels.
+				int index = sample_count*ac.channels - 1;
+				int seek = (sample_count - count1)*ac.channels;
 				while (seek-- != 0)
 				{
 					this.samples[index--] = this.samples[seek];
 				}
-				seek = sample_count - 1;
+				seek = sample_count*ac.channels - 1;
 				index++;
 				while (index-- != 0)
 				{
@@ -1030,7 +1029,7 @@ namespace ScriptLib
 				int s=0;
 				// The first loop reads idx and idx + 1 without bounds checks. Stopping 3 frames
 				// early leaves the last few outputs to the checked loop below.
-				int end_of_accurate = (int)System.Math.Floor(this.sample_count/scale)-3;
+				int end_of_accurate = (int)System.Math.Floor((this.sample_count-3)/scale);
 				for (; n < end_of_accurate; n++)
 				{
 					double idx = n * scale;
@@ -1087,7 +1086,7 @@ namespace ScriptLib
 			{
 				int n=0;
 				int s=0;
-				int end_of_accurate = (int)System.Math.Floor(this.sample_count/scale)-3;
+				int end_of_accurate = (int)System.Math.Floor((this.sample_count-3)/scale);
 				for (; n < end_of_accurate; n++)
 				{
 					double idx = n * scale;

@@ -14,7 +14,7 @@ namespace ScriptLib
 		/// </summary>
 		public int size { get { return _size; } set { buffer = new T[value]; _size = value; Reset(); } }
 		public int fill { get { return _fill; } private set { _fill = value; } }
-		public int space { get { return _size - _fill - 1; } private set { } }
+		public int space { get { return _size - _fill; } private set { } }
 
 		public int read_index { get { return _read_index; } private set { _read_index = value; } }
 		public int write_index { get { return _write_index; } private set { _write_index = value; } }

@@ -80,6 +80,10 @@ namespace ScriptLib {
 					gone_dirs.Add( seen.Key );
 				}
 			}
+			// A gone folder is reported once; if it comes back it is new again.
+			foreach( var gone in gone_dirs ) {
+				seen_dirs.Remove( gone );
+			}
 
 			// Look for dirs which are new or whose index has changed
 			foreach( var curr in curr_dirs ) {

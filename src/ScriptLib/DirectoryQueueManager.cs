@@ -225,7 +225,7 @@ namespace ScriptLib
 
 					carry = false;
 				}
-				else
+				else if ( carry )
 				{
 					name[ k ] = '0';
 					carry = true;

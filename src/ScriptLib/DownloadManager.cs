@@ -406,8 +406,9 @@ namespace ScriptLib {
 				d.size = response.ContentLength + downloaded;
 				d.received = downloaded;
 				byte[] buffer = new byte[ 65536 ];
+				FileStream write = null;
 				try {
-					FileStream write = (downloaded!=0) ?
+					write = (downloaded!=0) ?
 							File.Open( filename, FileMode.Append ) :
 							File.Open( filename, FileMode.Create );
 					if( downloaded != 0 )
@@ -448,6 +449,9 @@ namespace ScriptLib {
 					//
 					// Network connection broken or file is not writeable -> abort
 					//
+					if( write != null ) {
+						write.Close();
+					}
 					d.status = Download.STATUS.ERROR;
 					d.message = "Server connection lost (E0004)";
 					Debug.LogError( ex.Message );

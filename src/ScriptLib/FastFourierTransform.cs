@@ -96,7 +96,7 @@ namespace ScriptLib
 
 				for(int i = 0; i < blen; i++)
 				{
-					for (int a = i; a < half_length; a += new_blen)
+					for (int a = i; a < length; a += new_blen)
 					{
 						int arg = a + blen;
 						float r = b * reordered_temp_r[arg] - d * reordered_temp_i[arg];
