@@ -115,7 +115,7 @@ public static partial class Scenes
         Set(hotspotController, "reticle", reticle);
         hotspotController.mapPlacementObject = stage;
 
-        var audio = Add<UI_AudioController>("Audio");
+        Add<UI_AudioController>("Audio");
         Set(Add<SetAmbientclip>("Ambient"), "clip", SilentClip("AmbientLoop", 10f));
 
         // Capture: the preview shows a photo, or a video through a player drawing into a render texture
@@ -247,7 +247,7 @@ public static partial class Scenes
         fullScreenButton.onClick.AddListener(fullScreen.ToggleAsset);
 
         var cameraButtons = cameraMenu.gameObject.AddComponent<CameraButtons>();
-        var stateButton = Btn("StateButton", cameraMenu.transform, cameraButtons.StateButtonPressed, click);
+        Btn("StateButton", cameraMenu.transform, cameraButtons.StateButtonPressed, click);
         var photoButton = Btn("PhotoButton", cameraMenu.transform, cameraButtons.PhotoButtonPressed, click);
         var videoButton = Btn("VideoButton", cameraMenu.transform, cameraButtons.VideoButtonPressed, click);
         Set(cameraButtons, "animator", cameraMenu);

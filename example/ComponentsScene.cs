@@ -20,9 +20,9 @@ public static partial class Scenes
         BuildNavigation(canvas.transform);
         var debugDisplay = BuildDebugTracker(canvas.transform);
         BuildTriggersAndParticles(canvas.transform, debugDisplay);
-        BuildInputHelpers(canvas.transform, cam);
+        BuildInputHelpers(canvas.transform);
         BuildTransformHelpers(cam);
-        BuildMaterialEffects(canvas.transform, cam);
+        BuildMaterialEffects(canvas.transform);
         BuildMechanim();
     }
 
@@ -188,7 +188,7 @@ public static partial class Scenes
 
     // ---------------------------------------------------------------- 18: input helpers
 
-    static void BuildInputHelpers(Transform canvas, Camera cam)
+    static void BuildInputHelpers(Transform canvas)
     {
         var swipe = Obj("Swipe").AddComponent<SwipeInput>();
         var swipeText = Add<Text>("SwipeText", canvas);
@@ -265,7 +265,7 @@ public static partial class Scenes
 
     // ---------------------------------------------------------------- 20: material effects
 
-    static void BuildMaterialEffects(Transform canvas, Camera cam)
+    static void BuildMaterialEffects(Transform canvas)
     {
         var zoom = Obj("CircleZoom", canvas);
         zoom.AddComponent<RawImage>().material = new Material(Shader.Find("UI/CircleZoom")) { name = "CircleZoom" };

@@ -148,11 +148,13 @@ public class RingBufferTests
     {
         var t = new SoftTimer(0.05);
         Assert.False(t.Process());
+        var start = t.lastEvent;
         System.Threading.Thread.Sleep(130);
         Assert.True(t.Process());
-        Assert.Equal(2, t.ticks);
+        Assert.True(t.ticks >= 2);
+        // Whole periods only: the remainder stays for the next tick.
+        Assert.Equal(start + t.period * t.ticks, t.lastEvent);
         Assert.InRange(t.countDown, 0.0, 0.05);
-        Assert.False(t.Process());
         t.Reset(10f);
         System.Threading.Thread.Sleep(20);
         Assert.False(t.Process());

@@ -7,10 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public struct AnimatorStateInfo
-    {
-        internal string stateName;
-    }
+    public struct AnimatorStateInfo { }
 
     public class StateMachineBehaviour : ScriptableObject
     {
@@ -89,13 +86,12 @@ namespace UnityEngine
         {
             var from = current;
             if (from != null)
-                foreach (var b in from.behaviours.ToArray()) Call(() => b.OnStateExit(this, Info(from), 0));
+                foreach (var b in from.behaviours.ToArray()) Call(() => b.OnStateExit(this, default(AnimatorStateInfo), 0));
             current = next;
             enteredAt = Time.time;
-            foreach (var b in next.behaviours.ToArray()) Call(() => b.OnStateEnter(this, Info(next), 0));
+            foreach (var b in next.behaviours.ToArray()) Call(() => b.OnStateEnter(this, default(AnimatorStateInfo), 0));
         }
 
-        static AnimatorStateInfo Info(State s) { return new AnimatorStateInfo { stateName = s.name }; }
 
         static void Call(System.Action a)
         {
@@ -128,7 +124,7 @@ namespace UnityEngine
                 Enter(states[0]);
             if (!isActiveAndEnabled) return;
             var now = current;
-            foreach (var b in now.behaviours.ToArray()) Call(() => b.OnStateUpdate(this, Info(now), 0));
+            foreach (var b in now.behaviours.ToArray()) Call(() => b.OnStateUpdate(this, default(AnimatorStateInfo), 0));
         }
     }
 }

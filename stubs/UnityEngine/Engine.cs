@@ -33,8 +33,6 @@ namespace UnityEngine
         internal static event Action FrameEnded;
         internal static event Action Resetting;
 
-        public static int loadedSceneIndex { get; private set; } = -1;
-
         public static void RegisterScene(int buildIndex, Action build) { scenes[buildIndex] = build; }
 
         /// <summary>Destroys every object and clears the engine's and the device stand-ins' state.</summary>
@@ -42,7 +40,7 @@ namespace UnityEngine
         {
             foreach (var go in gameObjects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             gameObjects.Clear(); components.Clear(); pendingDestroy.Clear(); timedDestroy.Clear(); routines.Clear();
-            pendingScene = -1; loadedSceneIndex = -1; loadingScene = null;
+            pendingScene = -1; loadingScene = null;
             Time.Reset(); Input.Reset(); Screen.Reset(); PlayerPrefs.DeleteAll(); Application.Reset();
             Camera.current = null;
             Resetting?.Invoke();
@@ -67,7 +65,6 @@ namespace UnityEngine
             foreach (var go in gameObjects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && !go.keepOnLoad) DestroyNow(go);
             Time.timeSinceLevelLoad = 0;
-            loadedSceneIndex = buildIndex;
             loadingScene = new List<Component>();
             try { scenes[buildIndex](); }
             finally

@@ -75,14 +75,12 @@ namespace UnityEngine
         Transform transformComponent;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             Engine.RegisterGameObject(this);
             transformComponent = new Transform();
             Attach(transformComponent);
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform { get { return transformComponent; } }

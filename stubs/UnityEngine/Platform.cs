@@ -98,7 +98,6 @@ namespace UnityEngine
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
         public static Touch GetTouch(int index) { return touchList[index]; }
         public static Vector3 mousePosition { get { return mouse; } }
-        public static bool GetMouseButton(int button) { return held[button]; }
         public static bool GetMouseButtonDown(int button) { return held[button] && !wasHeld[button]; }
         public static bool GetMouseButtonUp(int button) { return !held[button] && wasHeld[button]; }
         public static bool GetKeyDown(string name) { return keysDown.Contains(name); }

@@ -117,37 +117,8 @@ namespace UnityEngine
         }
     }
 
-    public sealed class BoxCollider : Collider
-    {
-        public Vector3 center;
-        public Vector3 size = Vector3.one;
-        internal override float? Intersect(Ray ray)
-        {
-            var o = transform.InverseTransformPoint(ray.origin);
-            var d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
-            Vector3 min = center - size * 0.5f, max = center + size * 0.5f;
-            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(d[i]) < 1e-9f)
-                {
-                    if (o[i] < min[i] || o[i] > max[i]) return null;
-                    continue;
-                }
-                float t1 = (min[i] - o[i]) / d[i], t2 = (max[i] - o[i]) / d[i];
-                tmin = Math.Max(tmin, Math.Min(t1, t2));
-                tmax = Math.Min(tmax, Math.Max(t1, t2));
-            }
-            if (tmax < tmin || tmax < 0) return null;
-            float tl = tmin >= 0 ? tmin : tmax;
-            var hit = transform.TransformPoint(o + d * tl);
-            return (hit - ray.origin).magnitude;
-        }
-    }
-
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5;
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity); }
         /// <summary>The nearest enabled collider on an active object within maxDistance.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -430,8 +401,7 @@ namespace UnityEngine
 
     public sealed class Animation : Behaviour
     {
-        public int rewound;
-        public void Rewind() { rewound++; }
+        public void Rewind() { }
     }
 
     public sealed class Sprite : Object

@@ -23,8 +23,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
         internal override int ListenerCount { get { return listeners.Count; } }
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 
@@ -34,8 +32,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         internal override int ListenerCount { get { return listeners.Count; } }
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
     }
 }
