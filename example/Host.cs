@@ -11,8 +11,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Reads the device's input as commands (the README's command list) and runs frames as it goes. The tests
-/// drive the app through the same commands.
+/// Reads the device's input as commands (the README's command list) and runs frames as it goes.
+/// The tests drive the app through the same commands.
 /// </summary>
 public sealed class Host
 {
@@ -151,12 +151,11 @@ public sealed class Host
         return Engine.AllGameObjects().FirstOrDefault(g => g.name == name);
     }
 
-    /// <summary>The components of the named object that take this pointer event, or null when there are none.</summary>
+    /// <summary>The components of the named object that take this pointer event (none when there is no such object).</summary>
     static T[] Handlers<T>(string name)
     {
         var go = Find(name);
-        var handlers = go == null ? new T[0] : go.GetComponents<Component>().OfType<T>().ToArray();
-        return handlers.Length == 0 ? null : handlers;
+        return go == null ? new T[0] : go.GetComponents<Component>().OfType<T>().ToArray();
     }
 
     /// <summary>Unity's UI gets no pointer events while there is no enabled EventSystem.</summary>
@@ -177,7 +176,7 @@ public sealed class Host
     void Click(string name)
     {
         var targets = Handlers<IPointerClickHandler>(name);
-        if (targets == null)
+        if (targets.Length == 0)
         {
             output.WriteLine("error: no Button or Toggle named '" + name + "'");
             return;
@@ -190,8 +189,8 @@ public sealed class Host
     /// <summary>Pointer down on the object at x1,y1, a drag event each frame to x2,y2, then the pointer lifts.</summary>
     void Press(string name, float x1, float y1, float x2, float y2, int frames)
     {
-        var down = Handlers<IPointerDownHandler>(name) ?? new IPointerDownHandler[0];
-        var drag = Handlers<IDragHandler>(name) ?? new IDragHandler[0];
+        var down = Handlers<IPointerDownHandler>(name);
+        var drag = Handlers<IDragHandler>(name);
         if (down.Length + drag.Length == 0)
         {
             output.WriteLine("error: no UI object named '" + name + "' that takes a press or drag");
