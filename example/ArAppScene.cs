@@ -50,7 +50,7 @@ public static partial class Scenes
             { "Basic", Card(LoreCardContent.LoreType.basic, false, false, false) },
             { "Video", Card(LoreCardContent.LoreType.video, true, true, false) },
             { "Image", Card(LoreCardContent.LoreType.image, false, false, true) },
-            { "VideoImage", Card(LoreCardContent.LoreType.videoAndImage, true, true, true) },
+            { "VideoImage", Card(LoreCardContent.LoreType.videoAndImage, false, true, true) },
             { "Explore1", Card(LoreCardContent.LoreType.exploration, true, false, false) },
             { "Explore2", Card(LoreCardContent.LoreType.exploration, false, false, false) },
             { "None", Card(LoreCardContent.LoreType.none, false, false, false) },

@@ -235,7 +235,7 @@ public class ARController : MonoBehaviour
     {
         // ScaleController.shouldScale is true in Scale and false in Locked, so pinching only works
         // before locking.
-        if (gesture.State == DigitalRubyShared.GestureRecognizerState.Executing && ScaleController.Instance.shouldScale)
+        if (gesture.State == DigitalRubyShared.GestureRecognizerState.Executing && ScaleController.Instance.shouldScale && ActiveMapPrefab != null)
         {
             // The multiplier compounds each update, for example 0.5 * 1.1 = 0.55. Only the x
             // component is checked below, which assumes uniform scale.

@@ -75,7 +75,8 @@ public class LoreCard_Controller : MonoBehaviour
                     {
                         UI_AudioController.instance.StopClip(OverlayUI_Controller.instance.introClip);
                     }
-                    UI_AudioController.instance.PlayStrait(content.voiceOverClip);
+                    if(content.voiceOverClip != null)
+                        UI_AudioController.instance.PlayStrait(content.voiceOverClip);
                 }
                     
             }

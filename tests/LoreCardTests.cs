@@ -79,6 +79,9 @@ public class LoreCardTests : ArTest
         Assert.False(Shown("BaseCard"));
         Assert.True(Obj("HotspotController").activeSelf);
         Assert.True(Get<Collider>("Hotspot_Basic").enabled);
+
+        Tap("Hotspot_VideoImage");
+        Assert.DoesNotContain(Active, s => s.clip == null);
     }
 
     [Fact]

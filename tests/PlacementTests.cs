@@ -54,6 +54,10 @@ public class PlacementTests : ArTest
     [Fact]
     public void PinchScalesWithinLimitsOnlyInScale()
     {
+        Run("pinch 2 10");
+        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.Equal(2f, Obj("MapStage").transform.localScale.x, 3);
+        Run("pinch 0.5 10");
         Place();
         Run("pinch 2 10");
         Assert.Equal(2f, Obj("Map").transform.localScale.x, 3);
