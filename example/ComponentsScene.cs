@@ -159,7 +159,7 @@ public static partial class Scenes
         shapeMesh.lerpActivate = true;
         var spawn = new Texture2D(8, 8) { name = "SpawnShape" };
         var pixels = new Color32[64];
-        for (int i = 0; i < 8; i++) pixels[i * 8 + 2] = pixels[i * 8 + 5] = new Color32(255, 255, 255, 255);
+        for (int i = 0; i < 8; i++) pixels[i * 8] = pixels[i] = new Color32(255, 255, 255, 255);
         spawn.SetPixels32(pixels);
         shapeMesh.spawnTexture = spawn;
 
@@ -261,6 +261,7 @@ public static partial class Scenes
         sprites.Image = sprites.GetComponent<Image>();
         sprites.sprites = new[] { BlankSprite("Frame0"), BlankSprite("Frame1"), BlankSprite("Frame2"), BlankSprite("Frame3") };
         sprites.runWhilePlaying = true;
+        sprites.Image.sprite = sprites.sprites[0];
     }
 
     // ---------------------------------------------------------------- 20: material effects

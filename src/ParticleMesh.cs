@@ -137,8 +137,9 @@ public class ParticleMesh<T> : MonoBehaviour
 
 			Init(i);
 		}
-		// Reallocation on each enable discards all particles; activeParticles is not reset here.
+		// Reallocation on each enable discards all particles, so none is active.
 		particles = new T[count];
+		activeParticles = 0;
 
 		mesh.vertices = vtx;
 		mesh.uv = uvs;

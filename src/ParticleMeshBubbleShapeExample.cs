@@ -67,15 +67,15 @@ public class ParticleMeshBubbleShapeExample : ParticleMesh<ExampleBubbleShapePar
 
 		int textureTallAt = spawnTexture.height;
 		int textureScanAt = 0;
-		// The scan walks the pixel array forward while both coordinates count down. The first
-		// pixel read therefore gets (width-1, height-1), so the shape comes out flipped on both
-		// axes relative to the array.
+		// The scan walks the pixel array forward; x counts from the row's start while y counts
+		// down. The first pixel read therefore gets (0, height-1), so the rows come out flipped
+		// relative to the array.
 		while ( textureTallAt-- != 0 )
 		{
 			int textureWideAt = spawnTexture.width;
 			while ( textureWideAt-- != 0 ) if ( texturePixels[textureScanAt++].a >= 128 )
 			{
-				textureCoords[ spawnCoordAt ] = new Vector2( textureWideAt, textureTallAt );
+				textureCoords[ spawnCoordAt ] = new Vector2( spawnTexture.width - 1 - textureWideAt, textureTallAt );
 				textureCoords[ spawnCoordAt ].Scale( texturePointResolution );
 				spawnCoordAt++;
 			}

@@ -65,6 +65,10 @@ public class UINav : MonoBehaviour {
     /// Set when an action arrives while held; the action runs once its hold is released.
     /// </summary>
     private bool[] changeHeld = new bool[System.Enum.GetNames(typeof(HELD_ACTIONS)).Length];
+    /// <summary>
+    /// The state a held GoToState asked for; it rides on the pending Next.
+    /// </summary>
+    private string heldState;
 
     public List<string> additionalLayers = new List<string>();
 
@@ -120,15 +124,13 @@ public class UINav : MonoBehaviour {
                         if (changeHeld [(int)a]) {
                             // Pending flags are cleared before the action runs, so a re-entrant
                             // hold or DoAction call starts from a clean state.
-                            ClearHeldStates ();
-                            DoAction ((HELD_ACTIONS)a);
+                            RunHeld ((HELD_ACTIONS)a);
                             break;
                         }
                     }
                 } else {
                     if (changeHeld [(int)action]) {
-                        ClearHeldStates ();
-                        DoAction (action);
+                        RunHeld (action);
                     }
                 }
             }
@@ -139,7 +141,18 @@ public class UINav : MonoBehaviour {
         PutOnHold (action, false);
     }
 
+    void RunHeld (HELD_ACTIONS action) {
+        string state = heldState;
+        ClearHeldStates ();
+        if (state != null && action == HELD_ACTIONS.Next) {
+            GoToState (state);
+        } else {
+            DoAction (action);
+        }
+    }
+
     public void ClearHeldStates () {
+        heldState = null;
         foreach (var a in System.Enum.GetValues(typeof(HELD_ACTIONS))) {
             changeHeld [(int)a] = false;
         }
@@ -211,7 +224,11 @@ public class UINav : MonoBehaviour {
     public void IdleTimeOut () {
         UINavController cont = GetUINavController ();
         if (!cont.IsTransitioning () && IsCurrentTopNav ()) {
-            cont.ChangeState (idleTimeOutState, false);
+            if (onHold [(int)HELD_ACTIONS.Idle] || onHold [(int)HELD_ACTIONS.All]) {
+                changeHeld [(int)HELD_ACTIONS.Idle] = true;
+            } else {
+                cont.ChangeState (idleTimeOutState, false);
+            }
         }
     }
 
@@ -396,13 +413,14 @@ public class UINav : MonoBehaviour {
     }   
 
     /// <summary>
-    /// A held custom-state request is stored as a pending Next, so releasing it goes to nextState,
-    /// not to the requested state.
+    /// A held custom-state request is stored as a pending Next that remembers its state, so
+    /// releasing it goes to the requested state.
     /// </summary>
     public void GoToState (string state) {
         UINavController cont = GetUINavController ();
         if (!cont.IsTransitioning () && IsCurrentTopNav ()) {
             if (onHold [(int)HELD_ACTIONS.All]) {
+                heldState = state;
                 changeHeld [(int)HELD_ACTIONS.Next] = true;
             } else {
                 cont.ChangeState (state, false);

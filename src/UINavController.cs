@@ -570,7 +570,7 @@ public class UINavController : MonoBehaviour
     void DoIdleTimeOut() {
         UINav top = GetCurrentTopNavEntry();
         if (top!=null) {
-            ChangeState(top.idleTimeOutState);
+            top.IdleTimeOut();
         } else {
              Debug.LogError("top == null");
         }

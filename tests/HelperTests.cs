@@ -84,6 +84,7 @@ public class TransformHelperTests : ComponentTest
         Assert.Equal(DepthTextureMode.Depth, Get<Camera>("DepthCamera").depthTextureMode);
 
         Assert.True(Obj("TimedBanner").activeSelf);
+        Assert.Equal("Frame0", Get<Image>("SpriteAnimation").sprite.texture.name);
         Run("set SpriteAnimation currentImage 2", "frames 140");
         Assert.False(Obj("TimedBanner").activeSelf);
         Assert.Equal("Frame2", Get<Image>("SpriteAnimation").sprite.texture.name);

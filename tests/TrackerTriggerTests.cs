@@ -104,6 +104,10 @@ public class ParticleAndAudioDisplayTests : ComponentTest
         foreach (var i in Enumerable.Range(0, bubbles.activeParticles)) bubbles.particles[i].opacity = 0.01f;
         Run("frames 2");
         Assert.True(bubbles.activeParticles < 5);
+
+        Run("set Bubbles enabled false", "frames 2", "set Bubbles enabled true", "frames 5");
+        Assert.Equal(5, bubbles.activeParticles);
+        Assert.True(bubbles.particles[0].opacity > 0);
     }
 
     [Fact]
@@ -115,7 +119,7 @@ public class ParticleAndAudioDisplayTests : ComponentTest
         for (int i = 0; i < shape.activeParticles; i++)
         {
             var p = shape.particles[i];
-            Assert.Contains(p.pos2.x, new[] { -0.5f, 0.25f });
+            Assert.True(p.pos2.x == -1 || p.pos2.y == -0.75f);
             if (p.opacity > 1) Assert.True((p._position - p.pos2).magnitude < 1f);
         }
         Assert.Same(shape.mesh, Get<MeshFilter>("BubbleShape").sharedMesh);

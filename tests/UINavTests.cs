@@ -91,6 +91,21 @@ public class UINavTests : SceneTest
         menu.ReleaseHold(UINav.HELD_ACTIONS.All);
         Run("frames 3");
         Assert.Equal("/Home", Nav.GetCurrentState());
+
+        home.PutOnHold(UINav.HELD_ACTIONS.All);
+        Run("click SettingsButton", "frames 3");
+        Assert.Equal("/Home", Nav.GetCurrentState());
+        home.ReleaseHold(UINav.HELD_ACTIONS.All);
+        Run("frames 3");
+        Assert.Equal("/Settings", Nav.GetCurrentState());
+
+        var settings = Get<UINav>("Settings");
+        settings.PutOnHold(UINav.HELD_ACTIONS.Idle);
+        Run("frames 360");
+        Assert.Equal("/Settings", Nav.GetCurrentState());
+        settings.ReleaseHold(UINav.HELD_ACTIONS.Idle);
+        Run("frames 3");
+        Assert.Equal("/Home", Nav.GetCurrentState());
     }
 
     [Fact]
