@@ -78,6 +78,10 @@ public class AudioBufferTests
         var m = Make(2, 8, 1, 1, 1, 1, 1, 1, 1, 1);
         m.MixSamples(2, new float[] { 2, 2, 4, 4, 6, 6 }, 0.5f, 3);
         Near(new float[] { 1, 1, 1, 1, 1, 1, 2, 2 }, m.GetSamples());
+        var clipped = Make(1, 8, 0, 0, 0, 0, 0, 0);
+        clipped.MixSamples(4, new float[] { 10, 20, 30, 40, 50 }, 1, -2, 0);
+        clipped.MixSamples(4, new float[] { 10, 20, 30, 40, 50 }, 1, 2, -2);
+        Near(new float[] { 30, 40, 0, 0, 10, 20 }, clipped.GetSamples());
         m.Mute(0, 1);
         m.Amplify(1, 2, 3f);
         Near(new float[] { 0, 0, 3, 3, 1, 1, 2, 2 }, m.GetSamples());

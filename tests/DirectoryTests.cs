@@ -124,6 +124,11 @@ public class RingBufferTests
         Assert.Throws<IndexOutOfRangeException>(() => { var t = b.top; });
         for (int i = 1; i <= 6; i++) b.CycleRingBuffer(i);
         Assert.Equal(new[] { 3, 4, 5, 6 }, b.PeekValues(4));
+
+        var n = new Buffer<int>(8);
+        n.Write(new[] { 1, 2, 3, 4, 5 });
+        Assert.Equal(new[] { 4, 5 }, n.PeekLastValues(3, -1));
+        Assert.Equal(new[] { 1, 2 }, n.PeekValues(3, -1));
     }
 
     [Fact]
@@ -135,12 +140,17 @@ public class RingBufferTests
         Assert.Equal(10f, avg.max);
         Assert.Equal(7f, avg.GetAverage(2), 4);
         Assert.Equal(3.5f, avg.GetAverage(2, 1), 4);
+        Assert.Equal(7f, avg.GetAverage(3, -1), 4);
         Assert.Equal(0f, avg.GetAverage(2, 8));
         foreach (var v in new[] { 5f, 5f, 5f }) avg.NewValue(v);
         Assert.Equal(6.25f, avg.average, 4);
         Assert.Equal(5f, avg.min);
         avg.Reset();
         Assert.Equal(0f, avg.average);
+        avg.NewValue(1);
+        avg.NewValue(2);
+        Assert.Equal(0f, avg.min);
+        Assert.Equal(2f, avg.max);
     }
 
     [Fact]

@@ -126,6 +126,10 @@ public class DownloadManagerTests : IDisposable
         Assert.Equal(0, DownloadManager.GetActiveDownloadCount());
         DownloadManager.Finish("map");
         Assert.Null(DownloadManager.GetDownload("map"));
+
+        var sync = DownloadManager.StartDownload(url + "map.bin", Path.Combine(dir, "sync.part"), Path.Combine(dir, "sync.bin"), "sync", true);
+        Assert.Equal(DownloadManager.Download.STATUS.COMPLETED, sync.status);
+        Assert.Equal(content, File.ReadAllBytes(Path.Combine(dir, "sync.bin")));
     }
 
     [Fact]

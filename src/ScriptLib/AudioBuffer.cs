@@ -768,6 +768,7 @@ namespace ScriptLib
 			if (position < 0)
 			{
 				count += position;
+				source_position -= position;
 				position = 0;
 			}
 			if (position + count > this.sample_count)
@@ -783,6 +784,7 @@ namespace ScriptLib
 			if (source_position < 0)
 			{
 				count += source_position;
+				position -= source_position;
 				source_position = 0;
 			}
 			if (source_position + count > source.Length / this.channel_count)

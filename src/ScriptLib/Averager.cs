@@ -80,6 +80,7 @@ namespace ScriptLib
 			if ( back_index < 0 )
 			{
 				count += back_index;
+				back_index = 0;
 			}
 
 			if ( fill <= back_index )
@@ -131,6 +132,8 @@ namespace ScriptLib
 			Clear( 0 );
 			total = 0;
 			average = 0;
+			max = 0;
+			min = 0;
 		}
 
 		public void Clear ()

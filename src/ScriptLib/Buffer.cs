@@ -284,11 +284,12 @@ namespace ScriptLib
 		/// <remarks>Peek from the start of the buffer, 0 being the forward_index of the read() operation at any given time.</remarks>
 		public T[] PeekValues ( int count, int forward_index = 0 )
 		{
-			// A negative forward_index shortens count by that amount. The result is clamped to the
-			// stored items and copied in two runs: up to the array end, then from slot 0.
+			// A negative forward_index shortens count by that amount and reads from 0. The result is
+			// clamped to the stored items and copied in two runs: up to the array end, then from slot 0.
 			if ( forward_index < 0 )
 			{
 				count += forward_index;
+				forward_index = 0;
 			}
 
 			if ( fill <= forward_index )
@@ -356,6 +357,7 @@ namespace ScriptLib
 			if ( back_index < 0 )
 			{
 				count += back_index;
+				back_index = 0;
 			}
 
 			if ( fill <= back_index )

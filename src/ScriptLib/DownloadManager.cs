@@ -527,7 +527,7 @@ namespace ScriptLib {
 			download.temporary_filename = temporary_filename;
 			download.destination_filename = filename;
 			SaveTrackingData();
-			LaunchThread( download );
+			LaunchThread( download, no_background_thread );
 			return download;
 		}
 	}
