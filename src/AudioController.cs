@@ -217,7 +217,7 @@ public class AudioController : MonoBehaviour
             ambientMuted = _mute;
 
             // Mute writes volume 0. Unmute restores ambientVolume, which SetAmbientVolume can
-            // change while muted, and that also sets the audible volume right away.
+            // change while muted.
             if(_mute)
             {
                 ambientSource.volume = 0;
@@ -369,7 +369,7 @@ public class AudioController : MonoBehaviour
     public virtual void SetAmbientVolume(float volume)
     {
         ambientVolume = volume;
-        if(ambientSource)
+        if(ambientSource && !ambientMuted)
         {
             ambientSource.volume = volume;
         }

@@ -69,6 +69,9 @@ public class CaptureController : MonoBehaviour
         photo.ReadPixels(captureRect, 0, 0);
         photo.Apply();
 
+        // Only the latest photo is previewed; the one before it is released.
+        if (preview.texture is Texture2D)
+            Destroy(preview.texture);
         preview.texture = photo;
         preview.gameObject.SetActive(true);
         
@@ -153,8 +156,6 @@ public class CaptureController : MonoBehaviour
     public void Share()
     {
         Debug.Log(currentFile);
-        NatCorderU.Extensions.Sharing.Share(currentFile);
-
         NativeShare nativeShare = new NativeShare();
 
         // TakePhoto sets isPhoto to true and a finished video sets it to false, so the most recent

@@ -152,9 +152,9 @@ public class HotspotController : MonoBehaviour
 
         foreach (Hotspot hotspot in hotspots)
         {
-            // This turns on every collider, including those whose animator "Active" is false,
-            // unlike EnableHotspots.
-            hotspot.GetComponent<Collider>().enabled = true;
+            // As in EnableHotspots, only hotspots marked "Active" become clickable.
+            if (hotspot.animator.GetBool("Active"))
+                hotspot.GetComponent<Collider>().enabled = true;
         }
 
         isUIOpen = false;

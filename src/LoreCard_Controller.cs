@@ -55,7 +55,8 @@ public class LoreCard_Controller : MonoBehaviour
 
     void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+            instance = null;
     }
 
     public void ShowCard(LoreCardContent content)
@@ -158,7 +159,7 @@ public class LoreCard_Controller : MonoBehaviour
         videoCardAnim.SetBool("Shown", _state);
         if (OverlayUI_Controller.instance)
         {
-            OverlayUI_Controller.instance.SetMenuState(_state ? OverlayUI_Controller.MenuStates.loreCard : OverlayUI_Controller.MenuStates.loreCardImage);
+            OverlayUI_Controller.instance.SetMenuState(_state ? OverlayUI_Controller.MenuStates.loreCard : OverlayUI_Controller.MenuStates.loreCardVideo);
         }
         
         if(_state)

@@ -128,7 +128,8 @@ public class OverlayUI_Controller : MonoBehaviour
 
     void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+            instance = null;
     }
 
     /// <summary>

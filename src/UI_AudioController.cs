@@ -23,7 +23,8 @@ public class UI_AudioController : AudioController
 
 	private void OnDestroy()
 	{
-		instance = null;
+		if(instance == this)
+			instance = null;
 	}
 
 	/// <summary>

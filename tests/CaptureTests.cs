@@ -25,6 +25,7 @@ public class CaptureTests : ArTest
 
         Run("click StateButton");
         Assert.Contains("NativeShare: screenshot " + saved, log.ToString());
+        Assert.Single(log.ToString().Split('\n'), l => l.Contains("Share") && l.Contains(saved));
         Assert.Equal(Menu.none, Menu);
     }
 

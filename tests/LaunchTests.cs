@@ -42,6 +42,22 @@ public class LaunchTests : SceneTest
         Run("frames 40");
         Assert.False(Shown("PlayPanel"));
     }
+
+    [Fact]
+    public void ASecondCopyLeavesTheFirstInCharge()
+    {
+        var overlay = OverlayUI_Controller.instance;
+        var audio = UI_AudioController.instance;
+        var card = LoreCard_Controller.instance;
+        Object.Instantiate(Obj("Overlay"));
+        Object.Instantiate(Obj("Audio"));
+        Object.Instantiate(Obj("LoreCard"));
+        Assert.Same(overlay, OverlayUI_Controller.instance);
+        Assert.Same(audio, UI_AudioController.instance);
+        Assert.Same(card, LoreCard_Controller.instance);
+        Run("frames 190", "click IntroButton");
+        Assert.Equal(Menu.placement, State);
+    }
 }
 
 public class ReturningLaunchTests : SceneTest

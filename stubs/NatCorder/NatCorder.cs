@@ -1,7 +1,7 @@
 // Stand-in for the video recorder (NatCorderU). There is no renderer or encoder here: a recording
 // counts the frames it would take from the camera, and StopRecording writes a file in
 // persistentDataPath holding that count and the frame size, then calls back with "file://" + its
-// path. Sharing logs the path it was given. Only the members the scripts call.
+// path. Only the members the scripts call.
 using System;
 using System.IO;
 using UnityEngine;
@@ -44,13 +44,5 @@ namespace NatCorderU.Core
             File.WriteAllText(path, string.Format("frames={0}\nwidth={1}\nheight={2}\n", frames, config.width, config.height));
             callback?.Invoke("file://" + path);
         }
-    }
-}
-
-namespace NatCorderU.Extensions
-{
-    public static class Sharing
-    {
-        public static void Share(string path) { Debug.Log("Sharing.Share " + path); }
     }
 }
