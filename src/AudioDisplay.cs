@@ -350,6 +350,9 @@ public class AudioDisplay : MonoBehaviour
 	}
 	void FreeBuffers()
 	{
+		Destroy(ampTexture);
+		Destroy(waveTexture);
+		Destroy(spectrumTexture);
 		ampTextureBuffer = null;
 		ampTexture = null;
 		waveTextureBuffer = null;

@@ -64,7 +64,7 @@ public class DebugTracker {
     if(theOne == null) new DebugTracker();
 
     var v = theOne.GetValue(username, valuename);
-    if(v.value == value && force_flash != FlashMode.Force) return;
+    if(v.value == value && v.text == text && force_flash != FlashMode.Force) return;
 
     theOne.values_updated = true;
 
@@ -411,8 +411,8 @@ public class DebugTracker {
 
   public void UpdateDisplay() {
     // Dirty flags stay set while no display is registered, so a later display still receives
-    // everything.
-    if(debugDisplay.Count == 0) return;
+    // everything; the event log is still trimmed.
+    if(debugDisplay.Count == 0) { FlushEvents(); return; }
 
     if(fps_updated) {
       fps_updated = false;
@@ -435,7 +435,7 @@ public class DebugTracker {
     }
 
     if(events_updated) {
-      // Trimming happens here, only on redraw, so the log can briefly exceed maxEventLog.
+      // Trimming happens here, on each display update, so the log can briefly exceed maxEventLog.
       FlushEvents();
       events_updated = false;
 

@@ -39,6 +39,8 @@ public class FeedbackEffectController : MonoBehaviour
   {
     // Zero means "take the camera's aspect"; a non-zero inspector value is kept.
     if(renderCamera != null && aspectRatio == 0.0f) aspectRatio = renderCamera.aspect;
+    // A source set in the inspector is copied at once; otherwise the first target's material is.
+    if(sourceMaterial != null) mat = Instantiate<Material>(sourceMaterial);
 
     if(rawImages != null) {
       foreach(var i in rawImages) {

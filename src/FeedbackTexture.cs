@@ -35,6 +35,11 @@ public class FeedbackTexture : MonoBehaviour
     }
     RenderTexture.active = null;
 	}
+
+  void OnDestroy()
+  {
+    if(textures != null) foreach(var t in textures) Destroy(t);
+  }
 	
   void UpdateTextures()
   {

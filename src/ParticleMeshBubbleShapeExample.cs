@@ -182,8 +182,14 @@ public class ParticleMeshBubbleShapeExample : ParticleMesh<ExampleBubbleShapePar
 
 				particles[ i ].variation = (byte) Random.Range( 0, 255 );
 
-				if ( spawnCoords != null )
+				if ( spawnCoords != null && spawnCoords.Length != 0 )
 				{
+					// The sequence is shared, so another instance or fewer points can leave it
+					// past this instance's end.
+					if ( spawnerSequence >= spawnCoords.Length )
+					{
+						spawnerSequence = 0;
+					}
 					particles[ i ].pos2.x = Mathf.Lerp( spawnRangeMin.x, spawnRangeMax.x, spawnCoords[ spawnerSequence ].x );
 					particles[ i ].pos2.y = Mathf.Lerp( spawnRangeMin.y, spawnRangeMax.y, spawnCoords[ spawnerSequence ].y );
 					particles[ i ].pos2.z = 0;

@@ -165,7 +165,7 @@ public class UINav : MonoBehaviour {
     void CleanUpRefs () {    
         if (uiNavs == null) return;
         foreach (var wr in uiNavs.ToArray ()) {
-            if (wr == null) {
+            if (wr == null || !wr.IsAlive) {
                 uiNavs.Remove (wr);
             } else if (object.ReferenceEquals (wr.Target, this)) {
                 uiNavs.Remove (wr);

@@ -247,6 +247,10 @@ public class UINavController : MonoBehaviour
         foreach (UINav nav in dropped) {
             RemoveLayersFor(nav);
         }
+        // The root alone names no screen, so the cleared target has to start its own steps.
+        if (atroot) {
+            StartNextTransition();
+        }
         // If no transition started, the post actions run now. Otherwise they run when the last
         // step finishes.
         if (!transitioning) {
@@ -602,16 +606,17 @@ public class UINavController : MonoBehaviour
 
     void LateUpdate()
     {
+        // UINavs made since the last scan are added first, so the initial state can name them.
+        if (UINav.uiNavs != null) {
+            ScanUINavs();
+        }
+
 		// Applied once, on the first LateUpdate. An empty initialUI has no segments and leaves
 		// everything hidden.
 		if (gotoInitialState) {
 			ChangeState(initialUI);
 			gotoInitialState=false;
 		}
-
-        if (UINav.uiNavs != null) {
-            ScanUINavs();
-        }
 
         if (transitionTimer != null)
         {

@@ -46,6 +46,20 @@ public class MaterialEffectTests : ComponentTest
         Assert.Equal(0.5f, Field<Material>(fader, "mistMaterial").GetFloat("_Fade"));
         Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.5f), Field<Material>(fader, "fogMaterial").GetColor("_TintColor"));
     }
+
+    [Fact]
+    public void AFeedbackSourceSetInTheInspectorIsCopied()
+    {
+        var feedback = Get<FeedbackEffectController>("Feedback");
+        var source = Get<RawImage>("FeedbackImage").material;
+        feedback.sourceMaterial = source;
+        Run("frames 1");
+        Assert.NotNull(feedback.mat);
+        Assert.NotSame(source, feedback.mat);
+        Assert.Same(feedback.mat, Get<RawImage>("FeedbackImage").material);
+        Assert.Same(feedback.mat, Get<FeedbackTexture>("Feedback").materials[0]);
+        Assert.Equal(new Vector2(-1, -1), feedback.mat.GetTextureScale("_MainTex"));
+    }
 }
 
 public class MechanimTests : ComponentTest

@@ -18,8 +18,11 @@ public class DebugTrackerTests : ComponentTest
         Run("click DebugButton");
         Assert.True(Obj("DebugPanel").activeSelf);
 
+        DebugTracker.SetValue("Test", "d", 4.0, "old");
+        DebugTracker.SetValue("Test", "d", 4.0, "new");
         Run("click NextButton", "frames 8");
         Assert.Contains("UI.targetState=0 \"/Menu\"", Text("ValuesText"));
+        Assert.Contains("Test.d=4 \"new\"", Text("ValuesText"));
         DebugTracker.Event("Test", "Ping");
         DebugTracker.Event("Test", "Ping");
         Run("frames 1");
@@ -123,6 +126,13 @@ public class ParticleAndAudioDisplayTests : ComponentTest
             if (p.opacity > 1) Assert.True((p._position - p.pos2).magnitude < 1f);
         }
         Assert.Same(shape.mesh, Get<MeshFilter>("BubbleShape").sharedMesh);
+
+        // A texture with no opaque pixel gives no points; spawning goes on without them.
+        for (int i = 0; i < shape.activeParticles; i++) shape.particles[i].opacity = 0.01f;
+        shape.GenerateSpawnCoords(new Texture2D(8, 8), 10);
+        Run("frames 5");
+        Assert.True(shape.activeParticles > 0);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]

@@ -67,8 +67,24 @@ public class UINavTests : SceneTest
         Nav.ChangeState("/Home");
         Run("frames 4");
         Assert.False(Obj("StatusBar").activeSelf);
+        // The root alone hides every screen.
+        Nav.ChangeState("/");
+        Run("frames 3");
+        Assert.Equal("", Nav.GetCurrentState());
         Nav.ChangeState("/Nowhere");
         Assert.Contains("UINav object \"Nowhere\" not found.", log.ToString());
+    }
+
+    [Fact]
+    public void AScreenMadeBeforeTheFirstFrameCanBeTheInitialOne()
+    {
+        var late = new GameObject("Late");
+        late.transform.SetParent(Obj("UI").transform, false);
+        late.AddComponent<UINav>();
+        Nav.initialUI = "/Late";
+        Run("frames 2");
+        Assert.Equal("/Late", Nav.GetCurrentState());
+        Assert.True(late.activeSelf);
     }
 
     [Fact]
