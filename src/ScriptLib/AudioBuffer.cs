@@ -97,7 +97,7 @@ namespace ScriptLib
 
 		/// <summary>
 		/// Any bits value other than 8 or 16 makes CreateWaveFileInRam return null, and the Write
-		/// call then throws.
+		/// call then throws; the file is closed either way.
 		/// </summary>
 		public void WriteWaveFile( string filename, int bits = 16 )
 		{
@@ -105,8 +105,14 @@ namespace ScriptLib
 			FileStream f = File.Create(filename);
 			if (f != null)
 			{
-				f.Write(buf, 0, buf.Length);
-				f.Close();
+				try
+				{
+					f.Write(buf, 0, buf.Length);
+				}
+				finally
+				{
+					f.Close();
+				}
 			}
 		}
 
@@ -130,9 +136,8 @@ namespace ScriptLib
 
 		/// <summary>
 		/// Parses RIFF/WAVE PCM at 8 or 16 bits with 1 or 2 channels. Returns true on any rejection
-		/// and false once samples are loaded. Limits come from the declared RIFF size, not from
-		/// buffer.Length, so a header that claims more than the buffer holds can index past the
-		/// end.
+		/// and false once samples are loaded. Limits come from the declared RIFF size, cut to
+		/// buffer.Length, so a header that claims more than the buffer holds is rejected.
 		/// </summary>
 		public bool ReadWaveFile( byte[] buffer )
 		{
@@ -152,6 +157,10 @@ namespace ScriptLib
 			// The RIFF size field excludes the 8-byte tag and size, so 8 is added back to get the
 			// whole file length.
 			int filesize = (ReadLSB32(buffer, index + 4)) + 8;
+			if (filesize > buffer.Length)
+			{
+				filesize = buffer.Length;
+			}
 			index += 8;
 
 			if ((index + 4 >= filesize) || (ReadMSB32(buffer, index) != WAV_SIG))
@@ -170,7 +179,12 @@ namespace ScriptLib
 				{
 					break;
 				}
-				index += 8 + (ReadLSB32(buffer, index + 4));
+				int skipSize = ReadLSB32(buffer, index + 4);
+				if (skipSize < 0)
+				{
+					return true;
+				}
+				index += 8 + skipSize;
 			}
 
 			if (index + 8 + WAV_FMT_LEN >= filesize)
@@ -221,7 +235,12 @@ namespace ScriptLib
 				{
 					break;
 				}
-				index += 8 + (ReadLSB32(buffer, index + 4));
+				int skipSize = ReadLSB32(buffer, index + 4);
+				if (skipSize < 0)
+				{
+					return true;
+				}
+				index += 8 + skipSize;
 			}
 
 			if (index + 8 >= filesize)
@@ -231,7 +250,7 @@ namespace ScriptLib
 			}
 
 			int datasize = ReadLSB32(buffer, index + 4);
-			if (index + 8 + datasize > filesize)
+			if (datasize < 0 || index + 8 + datasize > filesize)
 			{
 				Debug.LogError("WAV header error at index " + index);
 				return true;
@@ -1078,8 +1097,9 @@ namespace ScriptLib
 						}
 						else
 						{
-							// edge case - 2
-							new_samples[s++] = new_samples[s];
+							// edge case - 2: repeats the frame before
+							new_samples[s] = new_samples[s - this.channel_count];
+							s++;
 						}
 					}
 				}
@@ -1128,8 +1148,9 @@ namespace ScriptLib
 					}
 					else
 					{
-						// edge case - 2
-						new_samples[s++] = new_samples[s];
+						// edge case - 2: repeats the sample before
+						new_samples[s] = new_samples[s - 1];
+						s++;
 					}
 				}
 			}
