@@ -17,6 +17,7 @@ public class DownloadManagerTests : IDisposable
     readonly HttpListener server = new HttpListener();
     readonly string dir = Path.Combine(Path.GetTempPath(), "downloads-" + Guid.NewGuid().ToString("N"));
     readonly List<string> ranges = new List<string>();
+    readonly ManualResetEventSlim held = new ManualResetEventSlim();
     readonly string url;
 
     public DownloadManagerTests()
@@ -69,6 +70,7 @@ public class DownloadManagerTests : IDisposable
         {
             lock (ranges) ranges.Add(ctx.Request.Headers["Range"] ?? "");
             if (ctx.Request.Url.AbsolutePath == "/missing") { res.StatusCode = 404; res.Close(); return; }
+            if (ctx.Request.Url.AbsolutePath == "/held") held.Wait();
             res.Headers["Last-Modified"] = Modified.ToString("r");
             if (ctx.Request.Url.AbsolutePath == "/slow")
             {
@@ -150,6 +152,15 @@ public class DownloadManagerTests : IDisposable
         Assert.Equal(DownloadManager.Download.STATUS.ERROR, d.status);
         Assert.True(d.received < content.Length);
         Assert.False(File.Exists(Path.Combine(dir, "s.bin")));
+
+        // Cancelled without waiting while the server has not answered yet.
+        int asked = ranges.Count;
+        var connecting = DownloadManager.StartDownload(url + "held", Path.Combine(dir, "h.part"), Path.Combine(dir, "h.bin"));
+        for (int i = 0; i < 250 && ranges.Count == asked; i++) Thread.Sleep(20);
+        DownloadManager.CancelDownload(connecting);
+        held.Set();
+        connecting.download_thread.Join();
+        Assert.False(connecting.IsActive());
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using ScriptLib;
@@ -44,6 +45,24 @@ public class JsonTests
         Assert.Equal(3, again.Find("flags").GetArrayLength());
         Assert.Equal("tower", again.Find("places.added.name").GetString());
         Assert.Equal(7, again.Find("places.keep.id").GetValue());
+    }
+
+    [Fact]
+    public void NumbersKeepTheirPointUnderADecimalCommaLocale()
+    {
+        var before = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            var json = Parse("{ \"volume\": 0.25 }");
+            Assert.Equal(0.25, json.GetRoot().Find("volume").GetValue());
+            var written = new StringWriter();
+            json.Write(written);
+            Assert.Equal(0.25, Parse(written.ToString()).GetRoot().Find("volume").GetValue());
+        }
+        finally { CultureInfo.CurrentCulture = before; }
     }
 
     [Theory]

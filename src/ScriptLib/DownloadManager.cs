@@ -130,6 +130,9 @@ namespace ScriptLib {
 				}
 				return list;
 			} catch( Exception ex ) {
+				if( infile != null ) {
+					infile.Close();
+				}
 				Debug.LogError( ex.Message );
 			}
 			list.Clear();
@@ -138,6 +141,7 @@ namespace ScriptLib {
 		static void SaveTrackingData() {
 
 			download_list_mutex.WaitOne();
+			StreamWriter writer = null;
 			try {
 				string tmp_file = tracking_directory + tracker_filename_temp;
 				string trk_file = tracking_directory + tracker_filename;
@@ -148,7 +152,7 @@ namespace ScriptLib {
 					File.OpenWrite( trk_file ).Close();
 				}
 				FileStream outfile = File.OpenWrite( tmp_file );
-				StreamWriter writer = new StreamWriter( outfile );
+				writer = new StreamWriter( outfile );
 				foreach( var download in downloads ) {
 					if( download.ticket != null ) {
 						writer.WriteLine( "ticket=" + download.ticket );
@@ -171,7 +175,11 @@ namespace ScriptLib {
 				}
 				File.Move( tmp_file, trk_file );
 				Debug.Log( "Saved tracking info to " + trk_file );
-			} catch( Exception ) {
+			} catch( Exception ex ) {
+				if( writer != null ) {
+					writer.Close();
+				}
+				Debug.LogError( ex.Message );
 			}
 			download_list_mutex.ReleaseMutex();
 		}
@@ -197,11 +205,15 @@ namespace ScriptLib {
 							// Download was interrupted, restart it
 							//
 							item.status = Download.STATUS.CONNECTING;
+							download_list_mutex.WaitOne();
 							downloads.Add( item );
+							download_list_mutex.ReleaseMutex();
 							Debug.Log( "Restarting " + item.ticket + " : " + item.destination_filename );
 							LaunchThread( item );
 						} else {
+							download_list_mutex.WaitOne();
 							downloads.Add( item );
+							download_list_mutex.ReleaseMutex();
 						}
 					} else {
 						//
@@ -381,6 +393,7 @@ namespace ScriptLib {
 					// Download is more recent so start again
 					//
 					downloaded = 0;
+					response.Close();
 					HttpWReq.Abort();
 					HttpWReq = (HttpWebRequest)WebRequest.Create( d.URL );
 					response = (HttpWebResponse)HttpWReq.GetResponse();
@@ -396,6 +409,7 @@ namespace ScriptLib {
 				} else {
 					d.status = Download.STATUS.ERROR;
 					d.message = "Server error (E0003) : " + response.StatusCode.ToString();
+					response.Close();
 					return;
 				}
 				Stream st = response.GetResponseStream();
@@ -456,6 +470,9 @@ namespace ScriptLib {
 					d.message = "Server connection lost (E0004)";
 					Debug.LogError( ex.Message );
 					return;
+				} finally {
+					// Closing the response closes its stream and frees the connection.
+					response.Close();
 				}
 			} catch( Exception ex ) {
 				// Could not connect
@@ -464,10 +481,13 @@ namespace ScriptLib {
 				Debug.LogError( ex.Message );
 				return;
 			}
-			// A cancelled download keeps its earlier status, which CancelDownload sets to ERROR.
+			// A cancelled download ends in ERROR, as CancelDownload set it, even where the thread
+			// moved on to INPROGRESS meanwhile.
 			if( !d.cancel ) {
 				d.status = Download.STATUS.COMPLETED;
 				SaveTrackingData();
+			} else {
+				d.status = Download.STATUS.ERROR;
 			}
 		}
 		public static void LaunchThread( Download d, bool no_background_thread = false ) {

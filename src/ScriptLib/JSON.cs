@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace ScriptLib
 {
@@ -427,8 +428,7 @@ namespace ScriptLib
 
             /// <summary>
             /// Gathers characters up to a comma, closing bracket, whitespace or the end of the
-            /// stream. double.Parse then uses the current culture, so a decimal point may fail or
-            /// misread under some locales.
+            /// stream. double.Parse uses the invariant culture, as JSON numbers do.
             /// </summary>
             private double ParseValue(StreamReader sr)
             {
@@ -449,7 +449,7 @@ namespace ScriptLib
                     sr.Read();
                 }
 
-                return (double.Parse(s));
+                return (double.Parse(s, CultureInfo.InvariantCulture));
             }
 
             /// <summary>
@@ -765,9 +765,7 @@ namespace ScriptLib
                         }
 
                         sw.Write(new string(' ', spaces));
-                        // Keys are written without escaping, so a key containing a quote or a
-                        // backslash gives output this parser can't read back.
-                        sw.Write("\"" + arrayset.Key + "\":");
+                        sw.Write("\"" + EscapeString(arrayset.Key) + "\":");
                         arrayset.Value.Write(sw, spaces + 1);
                     }
 
@@ -778,9 +776,8 @@ namespace ScriptLib
                 }
                 else
                 {
-                    // Uses the current culture's number format, so some locales write a decimal
-                    // comma that the reader then splits as a separator.
-                    sw.Write(value.ToString());
+                    // The invariant culture writes a decimal point whatever the locale.
+                    sw.Write(value.ToString(CultureInfo.InvariantCulture));
                 }
             }
         }
