@@ -150,12 +150,8 @@ public class HotspotController : MonoBehaviour
     {
         LoreCard_Controller.instance.HideCard();
 
-        foreach (Hotspot hotspot in hotspots)
-        {
-            // As in EnableHotspots, only hotspots marked "Active" become clickable.
-            if (hotspot.animator.GetBool("Active"))
-                hotspot.GetComponent<Collider>().enabled = true;
-        }
+        // Only hotspots marked "Active" become clickable again.
+        EnableHotspots();
 
         isUIOpen = false;
     }
