@@ -64,7 +64,7 @@ public class CaptureController : MonoBehaviour
 
         Texture2D photo = new Texture2D(Screen.width, Screen.height);
 
-        Rect captureRect = new Rect(0, 0, (float)Screen.width, (float)Screen.height);
+        Rect captureRect = new Rect(0, 0, Screen.width, Screen.height);
 
         photo.ReadPixels(captureRect, 0, 0);
         photo.Apply();

@@ -20,6 +20,6 @@ public class Lore_VideoMuteOnToggle : MonoBehaviour
     {
         // Toggle on sets audio track 0 to full volume, and off sets it to silent. This only
         // affects direct audio output.
-        player.SetDirectAudioVolume ((ushort)0, (float)(toggle.isOn ? 1 : 0));
+        player.SetDirectAudioVolume (0, toggle.isOn ? 1 : 0);
     }
 }
