@@ -27,7 +27,7 @@ public class HotspotController : MonoBehaviour
     private bool hotSpotUIToggle = true;
 
     [HideInInspector] public bool allExplorationPointsFound;
-    private List<Hotspot> explortionPoints = new List<Hotspot>();
+    private List<Hotspot> explorationPoints = new List<Hotspot>();
 
     void Awake()
     {
@@ -49,7 +49,7 @@ public class HotspotController : MonoBehaviour
         {
             if(hotspot.cardContent.type == LoreCardContent.LoreType.exploration)
             {
-                explortionPoints.Add(hotspot);
+                explorationPoints.Add(hotspot);
                 hotspot.cardContent.found = false;
             }
         }
@@ -78,7 +78,6 @@ public class HotspotController : MonoBehaviour
                         && hitObject.gameObject.GetComponent<Hotspot>().cardContent.type != LoreCardContent.LoreType.none)
                     {
                         reticle.SetBool("AllowToolTips", false);
-                        var hs = hitObject.gameObject.GetComponent<Hotspot>();
                         LoreCard_Controller.instance.ShowCard(hitObject.gameObject.GetComponent<Hotspot>().cardContent);
 
                         isUIOpen = true;
@@ -181,7 +180,7 @@ public class HotspotController : MonoBehaviour
         // An empty exploration list counts as all found.
         bool allFound = true;
 
-        foreach(Hotspot ep in explortionPoints)
+        foreach(Hotspot ep in explorationPoints)
         {
             if(ep.cardContent.found == false)
             {
