@@ -76,13 +76,13 @@ public class CircleZoomMaterialController : MonoBehaviour
         // 如果材质为空则查找3D组件 MeshRenderer
         if (material == null)
         {
-            var image = GetComponent<MeshRenderer>();
-            if (image)
+            var meshRenderer = GetComponent<MeshRenderer>();
+            if (meshRenderer)
             {
                 // sharedMaterial is used, so the renderer doesn't make its own instance. That
                 // leaves the cloneMaterial flag as the only thing deciding whether the asset
                 // itself is changed.
-                material = image.sharedMaterial;
+                material = meshRenderer.sharedMaterial;
             }
         }
 
@@ -92,7 +92,7 @@ public class CircleZoomMaterialController : MonoBehaviour
             // 是否需要克隆材质
             if (cloneMaterial)
             {
-                material = Instantiate(material) as Material;
+                material = Instantiate(material);
             }
             
             // 把新材质交给UI组件，这样UI组件的材质便会是实例化后的材质
@@ -103,10 +103,10 @@ public class CircleZoomMaterialController : MonoBehaviour
             }
 
             // 把新材质交给3D组件，这样3D组件的材质也会是实例化后的材质
-            var image1 = GetComponent<MeshRenderer>();
-            if (image1)
+            var meshRenderer = GetComponent<MeshRenderer>();
+            if (meshRenderer)
             {
-                image1.sharedMaterial = material;
+                meshRenderer.sharedMaterial = material;
             }
         }
     }
