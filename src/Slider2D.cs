@@ -66,18 +66,18 @@ public class Slider2D : MonoBehaviour
 
 		// PointerToNormalized clamps to 0..1, so a drag past the edge pins the handle to that
 		// edge.
-		Vector2 normlizedPoint = Rect.PointToNormalized(rectTransform.rect, localPoint);
+		Vector2 normalizedPoint = Rect.PointToNormalized(rectTransform.rect, localPoint);
 
 		if (HandleRect != null)
 		{
 			// Equal min and max anchors with a zero offset put the handle's pivot exactly at the
 			// normalized point.
-			HandleRect.anchorMax = normlizedPoint;
-			HandleRect.anchorMin = normlizedPoint;
+			HandleRect.anchorMax = normalizedPoint;
+			HandleRect.anchorMin = normalizedPoint;
 			HandleRect.anchoredPosition = Vector2.zero;
 		}
 
 		// Example: x = 0.25 with range -1..1 gives -1 + 0.25 * 2 = -0.5.
-		this.value = new Vector2(normlizedPoint.x * (maxRange.x - minRange.x) + minRange.x, normlizedPoint.y * (maxRange.y - minRange.y) + minRange.y);
+		this.value = new Vector2(normalizedPoint.x * (maxRange.x - minRange.x) + minRange.x, normalizedPoint.y * (maxRange.y - minRange.y) + minRange.y);
 	}
 }

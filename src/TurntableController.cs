@@ -24,14 +24,14 @@ public class TurntableController : MonoBehaviour
 		EventTrigger.Entry entryDown = new EventTrigger.Entry();
 		entryDown.eventID = EventTriggerType.PointerDown;
 		entryDown.callback.AddListener((data) => { DragDelegate(true); });
-		EventTrigger.Entry entryUp = new EventTrigger.Entry();
-		// Registered for Drag despite its name; every drag frame updates the rotation.
-		entryUp.eventID = EventTriggerType.Drag;
-		entryUp.callback.AddListener((data) => { DragDelegate(false); });
+		EventTrigger.Entry entryDrag = new EventTrigger.Entry();
+		// Every drag frame updates the rotation.
+		entryDrag.eventID = EventTriggerType.Drag;
+		entryDrag.callback.AddListener((data) => { DragDelegate(false); });
 
 
 		trigger.triggers.Add(entryDown);
-		trigger.triggers.Add(entryUp);
+		trigger.triggers.Add(entryDrag);
    }
 
 	private void OnEnable()
