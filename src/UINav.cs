@@ -465,10 +465,9 @@ public class UINav : MonoBehaviour {
             // Drops listeners that have been collected, then notifies the rest; one listener's
             // exception is logged and does not stop the others.
             activatedObjects.RemoveAll ((System.WeakReference item) => item.Target == null);
-            // This is the same list, not a copy, so a listener that adds itself here during the
+            // The loop walks the list itself, so a listener that adds itself here during the
             // loop breaks the enumeration.
-            List<System.WeakReference> copyOfItems = activatedObjects;
-            foreach (var item in copyOfItems) {
+            foreach (var item in activatedObjects) {
                 UINavActivatedBase act = item.Target as UINavActivatedBase;
                 if (act != null) {
                     try {
@@ -489,8 +488,7 @@ public class UINav : MonoBehaviour {
         }
         if (activatedObjects != null) {
             activatedObjects.RemoveAll ((System.WeakReference item) => item.Target == null);
-            List<System.WeakReference> copyOfItems = activatedObjects;
-            foreach (var item in copyOfItems) {
+            foreach (var item in activatedObjects) {
                 UINavActivatedBase act = item.Target as UINavActivatedBase;
                 if (act != null) {
                     try {
@@ -511,8 +509,7 @@ public class UINav : MonoBehaviour {
         }
         if (activatedObjects != null) {
             activatedObjects.RemoveAll ((System.WeakReference item) => item.Target == null);
-            List<System.WeakReference> copyOfItems = activatedObjects;
-            foreach (var item in copyOfItems) {
+            foreach (var item in activatedObjects) {
                 UINavActivatedBase act = item.Target as UINavActivatedBase;
                 if (act != null) {
                     try {
@@ -533,8 +530,7 @@ public class UINav : MonoBehaviour {
         }
         if (activatedObjects != null) {
             activatedObjects.RemoveAll ((System.WeakReference item) => item.Target == null);
-            List<System.WeakReference> copyOfItems = activatedObjects;
-            foreach (var item in copyOfItems) {
+            foreach (var item in activatedObjects) {
                 UINavActivatedBase act = item.Target as UINavActivatedBase;
                 if (act != null) {
                     try {
@@ -555,8 +551,7 @@ public class UINav : MonoBehaviour {
         }
         if (activatedObjects != null) {
             activatedObjects.RemoveAll ((System.WeakReference item) => item.Target == null);
-            List<System.WeakReference> copyOfItems = activatedObjects;
-            foreach (var item in copyOfItems) {
+            foreach (var item in activatedObjects) {
                 UINavActivatedBase act = item.Target as UINavActivatedBase;
                 if (act != null) {
                     try {

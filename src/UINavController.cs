@@ -210,8 +210,6 @@ public class UINavController : MonoBehaviour
         bool atroot = path.Length > 0 && path[0] == '/';
         string[] states = SplitPath(path);
 
-        int currIndex = 0;
-
         bool ptIsDot = true;
 
         // The dropped entries' layers are released after the new path has added its own, so a
@@ -242,7 +240,6 @@ public class UINavController : MonoBehaviour
 				popNav = null;
 				ptIsDot=false;
 			}
-            currIndex++;
         }
         foreach (UINav nav in dropped) {
             RemoveLayersFor(nav);
