@@ -117,22 +117,22 @@ namespace ScriptLib
 				blen = new_blen;
 			}
 			// Scales by 1/length.
-			float recip_sqrt = 1.0f / length;
+			float recip_length = 1.0f / length;
 			// Extract Magnitude
 			for(int i = 0, half_src = length >> 2, src = half_src; i != half_src; i++)
 			{
 				float real, im;
-				real = reordered_temp_r[i] * recip_sqrt;
-				im = reordered_temp_i[i] * recip_sqrt;
+				real = reordered_temp_r[i] * recip_length;
+				im = reordered_temp_i[i] * recip_length;
 				result[i] = Mathf.Sqrt(real * real + im * im);
-				real = reordered_temp_r[i + src * 2] * recip_sqrt;
-				im = reordered_temp_i[i + src * 2] * recip_sqrt;
+				real = reordered_temp_r[i + src * 2] * recip_length;
+				im = reordered_temp_i[i + src * 2] * recip_length;
 				result[i] += Mathf.Sqrt(real * real + im * im);
-				real = reordered_temp_r[half_length - i - 1] * recip_sqrt;
-				im = reordered_temp_i[half_length - i - 1] * recip_sqrt;
+				real = reordered_temp_r[half_length - i - 1] * recip_length;
+				im = reordered_temp_i[half_length - i - 1] * recip_length;
 				result[i] += Mathf.Sqrt(real * real + im * im);
-				real = reordered_temp_r[length - i - 1] * recip_sqrt;
-				im = reordered_temp_i[length - i - 1] * recip_sqrt;
+				real = reordered_temp_r[length - i - 1] * recip_length;
+				im = reordered_temp_i[length - i - 1] * recip_length;
 				result[i] += Mathf.Sqrt(real * real + im * im);
 			}
 
