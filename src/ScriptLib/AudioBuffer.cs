@@ -267,7 +267,7 @@ namespace ScriptLib
 				for (int c = 0; c < this.sample_count * this.channel_count; c++)
 				{
 					// 8-bit PCM is unsigned, so 0 maps to -1 and 255 maps to +1.
-					samples[c] = ((float)buffer[index++] * (2.0f / (float)0xff) - 1.0f);
+					samples[c] = (buffer[index++] * (2.0f / 0xff) - 1.0f);
 				}
 			}
 			else if (bits == 16)
@@ -280,7 +280,7 @@ namespace ScriptLib
 					{
 						temp -= 0x10000;
 					}
-					samples[c] = (float)temp * ( 2.0f / (float)0xffff );
+					samples[c] = temp * ( 2.0f / 0xffff );
 					index += 2;
 				}
 			}
@@ -349,7 +349,7 @@ namespace ScriptLib
 
 		public int GetChannelCount()  { return this.channel_count; }
 		public int GetSampleCount()   { return this.sample_count; }
-		public double GetLength()     { return (double)this.sample_count / (double)this.frequency; }
+		public double GetLength()     { return (double)this.sample_count / this.frequency; }
 		public int GetFrequency()     { return this.frequency; }
 
 		public void Clear()
@@ -538,21 +538,21 @@ namespace ScriptLib
 
 		public int CalculateSampleIndex(double time)
 		{
-			return (int)System.Math.Floor(time = time * this.frequency);
+			return (int)System.Math.Floor(time * this.frequency);
 		}
 
 		public double CalculateTime(int nsamples)
 		{
-			return (double)nsamples / (double)this.frequency;
+			return (double)nsamples / this.frequency;
 		}
 
 		public static int CalculateSampleIndex(double time, int frequency)
 		{
-			return (int)System.Math.Floor(time = time * frequency);
+			return (int)System.Math.Floor(time * frequency);
 		}
 		public static double CalculateTime(int nsamples, int frequency)
 		{
-			return (double)nsamples / (double)frequency;
+			return (double)nsamples / frequency;
 		}
 
 		public float[] GenerateAmplitudesFastMinSamples(int samplesOut)
@@ -948,14 +948,14 @@ namespace ScriptLib
 				{
 					for (int c = 0; c < this.channel_count; c++)
 					{
-						int height = s + c;
-						float val = Mathf.Abs(samples[height]);
-						height += this.channel_count;
+						int index = s + c;
+						float val = Mathf.Abs(samples[index]);
+						index += this.channel_count;
 						int tosample = source_samples_per_output-1;
 						while (tosample-- != 0)
 						{
-							val = Mathf.Max( Mathf.Abs(samples[height]), val);
-							height += this.channel_count;
+							val = Mathf.Max( Mathf.Abs(samples[index]), val);
+							index += this.channel_count;
 						}
 						output_buffer[d++] = val;
 					}
