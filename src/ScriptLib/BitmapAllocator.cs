@@ -135,12 +135,12 @@ namespace ScriptLib
 			uint scan_height = (uint) ( height - _height + 1 );
 			while ( scan_height-- != 0 )
 			{
-				uint scan_backet = scan_pitch * pitch;
+				uint scan_index = scan_pitch * pitch;
 				uint scan_x = 0;
 				uint len = scan_length;
 				while ( len-- != 0 )
 				{
-					uint scanData = bitmap[ scan_backet ];
+					uint scanData = bitmap[ scan_index ];
 					if ( scanData != 0 )
 					{
 						uint bit_at = 0;
@@ -164,7 +164,7 @@ namespace ScriptLib
 					}
 
 					scan_x++;
-					scan_backet++;
+					scan_index++;
 				}
 
 				scan_pitch++;
@@ -180,8 +180,7 @@ namespace ScriptLib
 
 		public bool TestFree ( Allocation _a )
 		{
-			Allocation a = new Allocation();
-			a = _a;
+			Allocation a = _a;
 			a.Clamp( width, height );
 
 			// A rectangle that reaches outside the grid is never free, while one of zero area

@@ -133,7 +133,7 @@ namespace ScriptLib
 
 				_fill ++;
 
-				_buffer[ _write_index++ ] = v[ i ];;
+				_buffer[ _write_index++ ] = v[ i ];
 
 				if ( _write_index >= _size )
 				{
@@ -265,12 +265,12 @@ namespace ScriptLib
 			}
 
 			_fill -= count;
-			int _read_index = this._read_index + count;
-			if ( _read_index >= size )
+			int index = this._read_index + count;
+			if ( index >= size )
 			{
-				_read_index -= size;
+				index -= size;
 			}
-			this._read_index = _read_index ;
+			this._read_index = index ;
 		}
 
 		/// <remarks>Read from start of buffer, and advance the read_index queue up count forwards.</remarks>

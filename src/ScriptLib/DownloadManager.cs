@@ -375,7 +375,7 @@ namespace ScriptLib {
 
 				if( downloaded > 0 ) {
 					// AddRange here takes an Int32, so partial files over 2 GB restart from zero.
-					if( downloaded > (Int64)Int32.MaxValue ) {
+					if( downloaded > Int32.MaxValue ) {
 						//
 						// If you are resuming a download that big you'll have a different problem ..
 						//

@@ -753,7 +753,7 @@ namespace ScriptLib
 
                     bool comma = false;
 
-                    foreach (var arrayset in subitems)
+                    foreach (var subitem in subitems)
                     {
                         if (comma == true)
                         {
@@ -765,8 +765,8 @@ namespace ScriptLib
                         }
 
                         sw.Write(new string(' ', spaces));
-                        sw.Write("\"" + EscapeString(arrayset.Key) + "\":");
-                        arrayset.Value.Write(sw, spaces + 1);
+                        sw.Write("\"" + EscapeString(subitem.Key) + "\":");
+                        subitem.Value.Write(sw, spaces + 1);
                     }
 
                     sw.Write("\n");
