@@ -92,7 +92,6 @@ namespace UnityEngine
             foreach (var b in next.behaviours.ToArray()) Call(() => b.OnStateEnter(this, default(AnimatorStateInfo), 0));
         }
 
-
         static void Call(System.Action a)
         {
             try { a(); }
